@@ -96,7 +96,7 @@ public static class HelperFunctions
     /// Useful for displaying rounded float with consistent digit count
     /// Given zeroes are not trimmed.
     /// </summary>
-    public static string RoundFloatToString(float no, int decimalPlaces)
+    public static string RoundFloatToString(this float no, int decimalPlaces)
     {
         // Math.Round defaults to rounding halves to even. Example: 3.5 with 2 places gives "3.5",
         // then 1+1+2-3 = 1 zero is added, giving "3.50". For 3 the count is 3, so "." is added
@@ -174,7 +174,7 @@ public static class HelperFunctions
     /// Given a desired width, returns scale factor compared to current resolution.
     /// Useful for tinkering with resolution dependent features like particle systems, etc.
     /// </summary>
-    public static float ScreenWidthScale(float width)
+    public static float ScreenWidthScale(float width = 1920f)
     {
         return Screen.width / width;
     }
@@ -182,7 +182,7 @@ public static class HelperFunctions
     /// <summary>
     /// Returns the inverse of ScreenWidthScale
     /// </summary>
-    public static float InvScreenWidthScale(float width)
+    public static float InvScreenWidthScale(float width = 1920f)
     {
         return width / Screen.width;
     }

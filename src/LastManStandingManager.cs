@@ -140,7 +140,7 @@ public class LastManStandingManager : MonoBehaviour
         );
         await Task.Delay(200);
 
-        _currentPlayer.ProcessLastManStanding(diff, _currentAmount);
+        _currentPlayer.ProcessLastManStanding(diff, _currentAmount, 1);
 
         await HelperFunctions.Fade_
         (

@@ -55,7 +55,7 @@ public class PlayTestManager : MonoBehaviour
     {
         switch (state)
         {
-            case GameState.PlayingGame:
+            case GameState.RunningSession:
                 {
                     // Each tester gets its own random delay between 1 and 30 seconds.
                     SetPlayerClicks(1f, 30f);  //Testers would at random click either a bill or bounus symbol within the next 30 seconds.

@@ -71,7 +71,7 @@ public class Player
 
     private PlayerNetworkStatus _networkStatus = PlayerNetworkStatus.Idle;
     private PlaceBetResponseData _currentBetDetails;
-    private ChuteManager _chuteManager;
+    private RobotManager _chuteManager;
 
     private float _rightClickTime;
     private bool _autoPlayer;
@@ -83,7 +83,7 @@ public class Player
 
     #region MonoBehaviour
 
-    public Player(int tag, PlayerDetailsUI playerUI, Color color, nint hDevice, float balance, float basePlayLevel, string playerID, string cashierID, string agentID, ChuteManager robotManager)
+    public Player(int tag, PlayerDetailsUI playerUI, Color color, nint hDevice, float balance, float basePlayLevel, string playerID, string cashierID, string agentID, RobotManager robotManager)
     {
         Tag = tag;
         PlayerUI = playerUI;
@@ -529,7 +529,7 @@ public class Player
             false //IsLuckySeven
         );
 
-        var robot = _chuteManager.CreateChute();
+        var robot = _chuteManager.CreateRobot();
         await robot.FlyRobot(data, this);
         // The balance count-up runs alongside the funds-transfer animation rather than after it.
         AnimateAndSetBalance(Balance + winnings);

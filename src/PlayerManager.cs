@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using System.Linq;
 using SocketIOClient;
 using System;
-using Wyrm;
 
 /// <summary>
 /// Turns clicks from separate mice into seated players, reuses the seats of disconnected players,
@@ -24,7 +23,7 @@ public class PlayerManager : MonoBehaviour
     private Action _postFunctions;
 
     [SerializeField] private GameObject _playerUIPrefab;
-    [SerializeField] private ChuteManager _chuteManager;
+    [SerializeField] private RobotManager _chuteManager;
 
     public RectTransform _rectTransform { get; private set; }
     public List<Player> Players { get; private set; } = new List<Player>();

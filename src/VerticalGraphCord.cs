@@ -29,9 +29,9 @@ public class VerticalGraphCord : MonoBehaviour
         _time += _speed * Time.deltaTime;
         _material.SetFloat("_time", _time);
 
-        // While the round ends, speed eases toward _finalSpeed at a rate set by _acc rather than
+        // While the plane flies, speed eases toward _finalSpeed at a rate set by _acc rather than
         // jumping.
-        if (GameManager.instance.State == GameState.GameEnding)
+        if (GameManager.instance.State == GameState.RunningSession)
         {
             _speed = Mathf.Lerp(_speed, _finalSpeed, _acc * Time.deltaTime);
         }
