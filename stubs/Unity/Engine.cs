@@ -427,7 +427,7 @@ namespace UnityEngine
             _loading = null;
             foreach (var go in _objects.Where(o => o.transform.parent is null).ToList()) Destroy(go);
             _coroutines.Clear();
-            Build(_scenes[loading.index], new List<GameObject>());
+            Guard(() => Build(_scenes[loading.index], new List<GameObject>()));
             loading.op.progress = 1;
             loading.op.isDone = true;
         }
