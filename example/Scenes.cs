@@ -266,7 +266,8 @@ public static class Scenes
         Get<UIParticle>(manager, "_explosion").particles.Add(Child(jet, "Explosion").AddComponent<ParticleSystem>());
         if (!lighteningFreeBet) return;
 
-        jet.SetActive(false);
+        // The jet stays findable for AuthManager's free-bet check, but no longer plays.
+        manager.enabled = false;
         var lightening = Child(canvas, "LighteningFreeBet");
         var animator = lightening.AddComponent<Animator>();
         animator.AddClip("trigger", (0.5f, "HideLighteningSprite"), (0.8f, "AnimatePlayerLightening"));

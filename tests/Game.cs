@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -19,7 +20,7 @@ using Xunit;
 /// </summary>
 static class Game
 {
-    public const int Port = 3210;
+    public static readonly int Port = FreePort();
     public static readonly string Server = "http://127.0.0.1:" + Port;
     static readonly HttpClient Http = new();
     static readonly Process Backend;
@@ -33,6 +34,15 @@ static class Game
         Backend = StartBackend(Port);
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Backend.Kill();
         Scenes.Configure(Server);
+    }
+
+    public static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public static Process StartBackend(int port)
@@ -65,6 +75,9 @@ static class Game
         Token = AuthManager.Data.token;
         if (register)
         {
+            // The operator registers a terminal that has joined its room.
+            Wait(() => Shows("CONNECTED"), 10, "the connection");
+            Thread.Sleep(300);
             Operator("register", new { token = Token });
             Wait(() => AuthManager.AuthCompleted);
         }
@@ -109,9 +122,11 @@ static class Game
     /// <summary>A line of the start's stdin, run on the main thread.</summary>
     public static void Command(string line) => Engine.Invoke(() => Program.Execute(line, TextWriter.Null));
 
+    /// <summary>A key press, and the frame that reads it.</summary>
     public static void Key(string key)
     {
         Command("key " + key);
+        Engine.Invoke(() => 0);
         Engine.Invoke(() => 0);
     }
 
@@ -129,5 +144,5 @@ static class Game
 
     public static System.Collections.Generic.List<Player> Players => GameManager.instance.PlayerManager.Players;
 
-    public static bool Shows(string text) => Engine.Dump().Any(line => line.EndsWith(": " + text));
+    public static bool Shows(string text) => Engine.Invoke(Engine.Dump).Any(line => line.EndsWith(": " + text));
 }

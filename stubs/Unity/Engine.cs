@@ -33,7 +33,7 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> _pressed = new(), _keysDown = new();
         internal static float _time, _deltaTime;
 
-        public static bool IsRunning => _mainThread is { IsAlive: true } && !_quit;
+        public static bool IsRunning => _mainThread is { IsAlive: true };
 
         #region Host
         /// <summary>Runs the frame loop on the calling thread until Application.Quit.</summary>
@@ -58,7 +58,8 @@ namespace UnityEngine
         /// <summary>Starts the frame loop on a thread of its own, unless it runs already.</summary>
         public static void Start()
         {
-            if (IsRunning) return;
+            if (IsRunning && !_quit) return;
+            _mainThread?.Join();
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() => { _hostActions.Enqueue(ready.Set); Run(); }) { IsBackground = true, Name = "Unity main" };
             thread.Start();
@@ -129,7 +130,8 @@ namespace UnityEngine
         static void Frame()
         {
             _keysDown.Clear();
-            while (_hostActions.TryDequeue(out var action)) Guard(action);
+            int actions = _hostActions.Count;
+            for (int i = 0; i < actions && _hostActions.TryDequeue(out var action); i++) Guard(action);
             _keysDown.UnionWith(_pressed);
             _pressed.Clear();
 
@@ -326,7 +328,7 @@ namespace UnityEngine
         {
             for (var t = type; t != typeof(Component) && t != typeof(Behaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && f.Name != "_parent") yield return f;
+                    if (f.Name != "_parent" && f.Name != "_children") yield return f;
         }
 
         static object MapValue(object value, Dictionary<Object, Object> map)
@@ -338,6 +340,10 @@ namespace UnityEngine
                     var array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++) array.SetValue(MapValue(a.GetValue(i), map), i);
                     return array;
+                case IDictionary dictionary:
+                    var table = (IDictionary)Activator.CreateInstance(value.GetType());
+                    foreach (DictionaryEntry entry in dictionary) table[entry.Key] = MapValue(entry.Value, map);
+                    return table;
                 case IList list when value.GetType().IsGenericType:
                     var copy = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var item in list) copy.Add(MapValue(item, map));
