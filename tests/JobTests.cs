@@ -21,13 +21,11 @@ public class JobTests
     static float ServerWallet(Player player) => Operator("player", new { token = Token, playerId = player.Tag }).GetProperty("wallet").GetSingle();
     static System.Collections.Generic.Dictionary<string, UserDetailsUI> Rows() =>
         Scenes.Get<System.Collections.Generic.Dictionary<string, UserDetailsUI>>(Find<UserDetailsManager>(), "_users");
-    static int Robots() => Engine.Invoke(() =>
-    {
-        var robots = Object.FindFirstObjectByType<RobotManager>().transform;
-        return Enumerable.Range(0, robots.childCount).Count(i => robots.GetChild(i).name == "Robot(Clone)");
-    });
+    static int Robots() => Engine.Invoke(Engine.Dump).Count(line => line.StartsWith("Canvas/Robots/Robot(Clone)/"));
     static void Click(int mouse) => Command($"mouse {mouse} left");
-    static bool Played(SoundClips clip) => AudioManager.instance.gameObject.GetComponents<AudioSource>().Any(s => s.clip?.name == clip.ToString() && s.isPlaying);
+    static bool Played(SoundClips clip) => Scenes.Get<AudioSource[]>(AudioManager.instance, "_sfxs")
+        .Append(Scenes.Get<RegisteredAudioSource>(AudioManager.instance, "_airplaneAudio").AudioSource)
+        .Any(s => s.clip?.name == clip.ToString() && s.isPlaying);
 
     /// <summary>Sets the next crash point and waits for the countdown of its round.</summary>
     static void NextRoundCrashesAt(float odds)
@@ -235,6 +233,21 @@ public class JobTests
     }
 
     [Fact]
+    public void Job07_BetsCloseInTheLastSecondAndAHalfOfTheCountdown()
+    {
+        Open();
+        var (mouse, player) = Seat();
+        Wait(() => GameManager.instance.Crash is { canPlaceBet: true, timerCountdown: < 1.4f and > 0.6f }, 30, "the last second");
+        Click(mouse);
+        Assert.False(Engine.WaitUntil(() => player.State != PlayerState.idle, 1));
+        Assert.Equal(100, ServerWallet(player));
+
+        Wait(() => GameManager.instance.Crash is { canPlaceBet: true, timerCountdown: < 2f and > 1.6f }, 30, "the next countdown");
+        Click(mouse);
+        Wait(() => player.State == PlayerState.ready, 5, "the bet");
+    }
+
+    [Fact]
     public void Job08_CashOutPaysTheOddsAndAnUncashedBetLoses()
     {
         Open();
@@ -358,11 +371,9 @@ public class JobTests
         Assert.Equal(default(FreeBet), lightening.CurrentFreeBet);
     }
 
-    [Fact]
-    public void Job13_LastManStandingCreditsTheLastToCashOut()
+    /// <summary>All bet in one round and cash out one after another in its flight.</summary>
+    static void BetAndCashOutInTurn(System.Collections.Generic.List<(int mouse, Player player)> seats)
     {
-        Open();
-        var seats = Enumerable.Range(0, 3).Select(_ => Seat()).ToList();
         NextRoundCrashesAt(50);
         seats.ForEach(s => Click(s.mouse));
         Wait(() => seats.All(s => s.player.State == PlayerState.ready), 5, "the bets");
@@ -372,6 +383,14 @@ public class JobTests
             Click(mouse);
             Wait(() => player.State == PlayerState.win, 5, "a cash-out");
         }
+    }
+
+    [Fact]
+    public void Job13_LastManStandingCreditsTheLastToCashOut()
+    {
+        Open();
+        var seats = Enumerable.Range(0, 3).Select(_ => Seat()).ToList();
+        BetAndCashOutInTurn(seats);
 
         var last = seats[2].player;
         var container = Scenes.Get<GameObject>(Find<LastManStandingManager>(), "_lMSContainer");
@@ -383,6 +402,22 @@ public class JobTests
         Assert.Equal(0.125f * payout, bonus, 0.01f);
         Assert.Equal(99 + 1.125f * payout, ServerWallet(last), 0.02f);
         Wait(() => !container.activeSelf, 10, "the end of the animation");
+    }
+
+    [Fact]
+    public void Job13_FiveCashedOutPlayersGetTheFivePlayerShare()
+    {
+        Open();
+        var seats = Enumerable.Range(0, 5).Select(_ => Seat()).ToList();
+        Operator("fund", new { token = Token, playerId = 5, amount = 10 });
+        Wait(() => seats[4].player.Balance == 10, 10, "the fifth player's funds");
+        BetAndCashOutInTurn(seats);
+
+        var last = seats[4].player;
+        Wait(() => last.PlayerUI.LMSCanvasGroup.gameObject.activeSelf, 8, "the transfer");
+        float payout = float.Parse(last.PlayerUI.AmountText.text.Split(' ')[1]);
+        Assert.Equal(0.25f * payout, float.Parse(last.PlayerUI.LMSAmount.text.Split(' ')[1]), 0.01f);
+        Assert.Equal(9 + 1.25f * payout, ServerWallet(last), 0.02f);
     }
 
     [Fact]

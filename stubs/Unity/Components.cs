@@ -26,7 +26,6 @@ namespace UnityEngine
     public class SpriteRenderer : Behaviour
     {
         public Color color = Color.white;
-        public Sprite sprite;
         Material _material;
         /// <summary>This renderer's own material, made on first use as Unity does.</summary>
         public Material material => _material ??= new Material { name = gameObject.name + " (Instance)" };

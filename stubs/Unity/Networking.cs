@@ -9,7 +9,7 @@ namespace UnityEngine.Networking
     public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { this.data = data; } }
     public class DownloadHandler { public string text { get; internal set; } = ""; }
     public class DownloadHandlerBuffer : DownloadHandler { }
-    public class UnityWebRequestAsyncOperation : AsyncOperation { public UnityWebRequest webRequest { get; internal set; } }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest
     {
@@ -32,7 +32,7 @@ namespace UnityEngine.Networking
         /// <summary>Any verb, the upload as its body; the text is empty when the request fails.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            _operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            _operation = new UnityWebRequestAsyncOperation();
             Task.Run(async () =>
             {
                 try

@@ -57,7 +57,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => (T)(object)_components.FirstOrDefault(c => c is T);
-        public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -98,8 +97,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get => _parent; set => SetParent(value); }
-        public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
 
         /// <summary>Keeps the world position, as Unity's parent setter does.</summary>
         public void SetParent(Transform newParent)

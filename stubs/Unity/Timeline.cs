@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace UnityEngine.Playables
 {
-    public struct FrameData { public float deltaTime; }
+    public struct FrameData { }
 
     public class PlayableBehaviour
     {
@@ -39,7 +39,6 @@ namespace UnityEngine.Playables
         /// <summary>Copies the template, as Unity's serializer does.</summary>
         public static ScriptPlayable<T> Create(PlayableGraph graph, T template) =>
             new() { playable = new Playable { graph = graph, node = new PlayableNode { behaviour = (template ?? new T()).Copy() } } };
-        public T GetBehaviour() => (T)playable.node.behaviour;
         public static implicit operator Playable(ScriptPlayable<T> p) => p.playable;
     }
 
@@ -49,9 +48,9 @@ namespace UnityEngine.Playables
         public Playable GetRootPlayable(int index) => director._root;
     }
 
-    public abstract class PlayableAsset : Object
+    public class PlayableAsset : Object
     {
-        public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
+        public virtual Playable CreatePlayable(PlayableGraph graph, GameObject owner) => default;
     }
 
     public class PlayableDirector : Behaviour
@@ -80,7 +79,7 @@ namespace UnityEngine.Playables
             time = Math.Min(playableAsset.duration, time + Time.deltaTime * _root.GetSpeed());
             foreach (var (clip, playable) in _playables.ToList())
                 if (time >= clip.start && time <= clip.start + clip.duration)
-                    playable.node.behaviour.ProcessFrame(playable, new FrameData { deltaTime = Time.deltaTime }, this);
+                    playable.node.behaviour.ProcessFrame(playable, new FrameData(), this);
         }
     }
 }
@@ -104,7 +103,6 @@ namespace UnityEngine.Timeline
             Clips.Add(clip);
             return clip;
         }
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => graph.GetRootPlayable(0);
     }
 
     public class TimelineAsset : PlayableAsset
@@ -117,7 +115,6 @@ namespace UnityEngine.Timeline
             Tracks.Add(track);
             return track;
         }
-        public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => graph.GetRootPlayable(0);
     }
 
     [AttributeUsage(AttributeTargets.Class)] public class TrackBindingTypeAttribute : Attribute { public TrackBindingTypeAttribute(Type type) { } }
