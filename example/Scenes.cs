@@ -50,7 +50,7 @@ public static class Scenes
         Set(error, "_warningColor", new Color(1, 0.6f, 0));
         Set(error, "_errorColor", new Color(1, 0, 0));
         var background = Get<Image>(error, "_background").gameObject;
-        Set(error, "_text", Text(background, "Prompt", ""));
+        In(background, Get<TMP_Text>(error, "_text"));
         background.SetActive(false);
 
         var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
@@ -88,18 +88,14 @@ public static class Scenes
 
     static void BuildAuth(GameObject canvas)
     {
-        var auth = Child(canvas, "AuthPanel");
-        var authUI = Child(auth, "AuthUI");
-        var loadingUI = Child(auth, "LoadingUI");
-        authUI.SetActive(false);
-        var manager = new GameObject("AuthManager").AddComponent<AuthManager>();
-        Set(manager, "_authPanel", auth);
-        Set(manager, "_authUI", authUI);
-        Set(manager, "_loadingUI", loadingUI);
+        var manager = Child(canvas, "Auth").AddComponent<AuthManager>();
+        var authUI = Get<GameObject>(manager, "_authUI");
+        var loadingUI = Get<GameObject>(manager, "_loadingUI");
+        In(Get<GameObject>(manager, "_authPanel"), authUI.transform, loadingUI.transform);
+        In(authUI, Get<TMP_Text>(manager, "_deviceIdText"), Get<TMP_Text>(manager, "_authTokenText"));
+        In(loadingUI, Get<TMP_Text>(manager, "_loadingText"));
         Text(authUI, "Title", "REGISTER THIS TERMINAL");
-        Set(manager, "_deviceIdText", Text(authUI, "DeviceId", ""));
-        Set(manager, "_authTokenText", Text(authUI, "Token", ""));
-        Set(manager, "_loadingText", Text(loadingUI, "Status", ""));
+        authUI.SetActive(false);
     }
 
     static void BuildRound(GameObject canvas, Camera camera)
@@ -179,10 +175,14 @@ public static class Scenes
         var card = Engine.Prefab("PlayerCard");
         var cardUI = card.AddComponent<PlayerDetailsUI>();
         cardUI.Rect = (RectTransform)card.transform;
-        cardUI.PlayLevel = Text(Child(card, "PlayLevelBox"), "PlayLevel", "");
+        In(Child(card, "PlayLevelBox"), cardUI.PlayLevel);
         var freeBetBox = Child(card, "FreeBetPlayLevelBox");
+        In(freeBetBox, cardUI.FreeBetPlayLevelText);
         freeBetBox.SetActive(false);
-        cardUI.FreeBetPlayLevelText = Text(freeBetBox, "FreeBetPlayLevel", "");
+        In(cardUI.BonusWallet.gameObject, cardUI.BonusBalance, cardUI.BonusOutlineImage, cardUI.BonusShadedImage);
+        In(cardUI.FreeBetAmountRect.gameObject, cardUI.FreeBetAmountText);
+        In(cardUI.LMSCanvasGroup.gameObject, cardUI.LMSAmount);
+        In(cardUI.WarningPanel, cardUI.WarningText);
         cardUI.StatusLabel.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
         cardUI.CashInLabel = "CASH IN";
         cardUI.CashOutLabel = "CASH OUT";
@@ -230,7 +230,7 @@ public static class Scenes
         var users = Child(canvas, "Bettors").AddComponent<UserDetailsManager>();
         var row = Engine.Prefab("Bettor");
         var rowUI = row.AddComponent<UserDetailsUI>();
-        rowUI.odds = Text(Child(row, "OddsBox"), "Odds", "");
+        In(Child(row, "OddsBox"), rowUI.odds);
         rowUI.Outline.gameObject.SetActive(false);
         rowUI.wins.gameObject.SetActive(false);
         rowUI.odds.transform.parent.gameObject.SetActive(false);
@@ -353,6 +353,12 @@ public static class Scenes
         var child = new GameObject(name);
         child.transform.SetParent(parent.transform);
         return child;
+    }
+
+    /// <summary>Moves the parts into the box that shows and hides them.</summary>
+    static void In(GameObject box, params Component[] parts)
+    {
+        foreach (var part in parts) part.transform.SetParent(box.transform);
     }
 
     static TMP_Text Text(GameObject parent, string name, string text)

@@ -28,11 +28,11 @@ public class JobTests
         .Any(s => s.clip?.name == clip.ToString() && s.isPlaying);
 
     /// <summary>Sets the next crash point and waits for the countdown of its round.</summary>
-    static void NextRoundCrashesAt(float odds)
+    static void NextRoundCrashesAt(float odds, float secondsLeft = 2.5f)
     {
         Operator("crash", new { odds });
         Wait(() => GameManager.instance.Crash is { } crash && Math.Abs(crash.generatedOdds - odds) < 0.001f, 30, "the round");
-        WaitBetting(2.5f);
+        WaitBetting(secondsLeft);
     }
 
     [Fact]
@@ -282,13 +282,13 @@ public class JobTests
     {
         Open();
         var (mouse, player) = Seat();
-        Operator("crash", new { odds = 4000 });
         Command($"mouse {mouse} right");
         Wait(() => player.PlayerUI.AutoBetSwitch.anchoredPosition.x > 20, 5, "auto-bet");
         Command($"mouse {mouse} right-up");
         Assert.Equal(1, player.PlayLevel);
 
-        Wait(() => GameManager.instance.Crash.generatedOdds == 4000 && GameManager.instance.State == GameState.WaitingForSession, 30, "the round");
+        // Past the highest cash-out target the auto player can draw (4000x).
+        NextRoundCrashesAt(5000, 3.6f);
         float betAt = 0;
         Wait(() => { betAt = GameManager.instance.Crash.timerCountdown; return player.State == PlayerState.ready; }, 10, "the auto bet");
         Assert.InRange(betAt, 1.5f, 3.5f);

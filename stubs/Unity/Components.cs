@@ -147,7 +147,7 @@ namespace TMPro
 {
     public class TMP_Text : Graphic
     {
-        public string text;
+        public string text = "";
         public float fontSize = 36;
         public float alpha { get => color.a; set => color.a = value; }
     }
