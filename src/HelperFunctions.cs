@@ -100,10 +100,11 @@ public static class HelperFunctions
     {
         // Math.Round defaults to rounding halves to even. Example: 3.5 with 2 places gives "3.5",
         // then 1+1+2-3 = 1 zero is added, giving "3.50". For 3 the count is 3, so "." is added
-        // first, giving "3.00".
+        // first, giving "3.00". Digits are counted on the rounded value, and a value below 1 still
+        // prints its leading 0, so 9.999 gives "10.00" and 0.5 gives "0.50".
         string retVal = (Math.Round(no, decimalPlaces)).ToString();
 
-        int desDigits = GetNoOfDigits(no) + 1 + decimalPlaces - retVal.Length;
+        int desDigits = Math.Max(1, GetNoOfDigits((float)Math.Round(no, decimalPlaces))) + 1 + decimalPlaces - retVal.Length;
 
         if (desDigits == decimalPlaces + 1)
         {

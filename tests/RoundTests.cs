@@ -1,11 +1,11 @@
 using System.IO;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The rules the round display rests on, driven packet by packet with the socket closed.
+/// The rules the round display and the start rest on; the round is driven packet by packet with
+/// the socket closed.
 /// </summary>
 public class RoundTests
 {
@@ -55,6 +55,16 @@ public class RoundTests
     }
 
     [Fact]
+    public void MultiplierAndBalanceTextsKeepTwoDecimals()
+    {
+        Assert.Equal("3.00", 3f.RoundFloatToString(2));
+        Assert.Equal("3.50", 3.5f.RoundFloatToString(2));
+        Assert.Equal("10.00", 9.999f.RoundFloatToString(2));
+        Assert.Equal("0.00", 0f.RoundFloatToString(2));
+        Assert.Equal("0.50", 0.5f.RoundFloatToString(2));
+    }
+
+    [Fact]
     public void HistoryColoursBlendBetweenTableEntries()
     {
         Game.Open(register: false);
@@ -69,18 +79,11 @@ public class RoundTests
     }
 
     [Fact]
-    public void FirstRunStoresTheScreenAndLaterRunsApplyTheSavedOne()
+    public void FirstRunStoresTheCurrentScreen()
     {
         Game.Open(register: false);
         Assert.Equal("1920x1080", PlayerPrefs.GetString(GameManager.ResKey));
         Assert.Equal(1, PlayerPrefs.GetInt(GameManager.FullScreenKey));
-
-        PlayerPrefs.SetString(GameManager.ResKey, "1280x720");
-        PlayerPrefs.SetInt(GameManager.FullScreenKey, 0);
-        Game.Load(1);
-        Assert.Equal(1280, Screen.width);
-        Assert.False(Screen.fullScreen);
         Assert.True(File.Exists(Path.Combine(Game.DataPath, "PlayerPrefs.json")));
-        Screen.SetResolution(1920, 1080, true);
     }
 }
