@@ -144,6 +144,7 @@ namespace UnityEngine
 
 namespace Unity.Mathematics
 {
+#pragma warning disable CS8981 // Unity's own name
     public static class math
     {
         public static float frac(float x) => x - MathF.Floor(x);
