@@ -39,7 +39,7 @@ public static class Scenes
 
     public static void BuildGameScene(bool lighteningFreeBet)
     {
-        var camera = new GameObject("Main Camera").AddComponent<Camera>();
+        new GameObject("Main Camera").AddComponent<Camera>();
         var canvas = new GameObject("Canvas");
 
         var managers = new GameObject("GameManager");
@@ -59,7 +59,7 @@ public static class Scenes
         Set(audio, "_audioVolumes", clips.Select(_ => 1f).ToArray());
 
         BuildAuth(canvas);
-        BuildRound(canvas, camera);
+        BuildRound(canvas);
         BuildPlayers(canvas);
         BuildLists(canvas);
         BuildFreeBet(canvas, lighteningFreeBet);
@@ -98,7 +98,7 @@ public static class Scenes
         authUI.SetActive(false);
     }
 
-    static void BuildRound(GameObject canvas, Camera camera)
+    static void BuildRound(GameObject canvas)
     {
         var info = Child(canvas, "GameInfo").AddComponent<GameInfoManager>();
         Set(info, "_waitingText", "PLACE YOUR BETS");

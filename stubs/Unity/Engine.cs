@@ -120,7 +120,7 @@ namespace UnityEngine
             return lines;
         }
 
-        public static string PathOf(GameObject go) => go.transform.parent is null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+        static string PathOf(GameObject go) => go.transform.parent is null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
 
         public static string DataPath { set => Application.dataPath = value; }
         public static string DeviceId { set => SystemInfo.deviceUniqueIdentifier = value; }
