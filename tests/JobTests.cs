@@ -127,6 +127,8 @@ public class JobTests
             Assert.NotEqual(1, director.playableGraph.GetRootPlayable(0).GetSpeed());
         });
 
+        WaitState(GameState.RunningSession, 5);
+        Assert.True(Engine.Invoke(() => Played(SoundClips.Beep) && Played(SoundClips.AirplaneLoop)));
         Wait(() => GameManager.instance.Crash.currentOdds > 2, 10, "the flight");
         Engine.Invoke(() =>
         {
@@ -134,7 +136,6 @@ public class JobTests
             Assert.EndsWith("x", Text("_gainsText").text);
             Assert.True(Text("_gainsText").fontSize > 60);
             Assert.True(Scenes.Get<Animator>(plane, "_animator").GetBool("HideGear"));
-            Assert.True(Played(SoundClips.Beep) && Played(SoundClips.AirplaneLoop));
             Assert.True(vertical.GetFloat("_time") > 1);
         });
 
@@ -393,10 +394,10 @@ public class JobTests
         BetAndCashOutInTurn(seats);
 
         var last = seats[2].player;
+        float payout = float.Parse(last.PlayerUI.AmountText.text.Split(' ')[1]);
         var container = Scenes.Get<GameObject>(Find<LastManStandingManager>(), "_lMSContainer");
         Wait(() => container.activeSelf, 5, "the last-man-standing animation");
         Wait(() => last.PlayerUI.LMSCanvasGroup.gameObject.activeSelf, 5, "the transfer");
-        float payout = float.Parse(last.PlayerUI.AmountText.text.Split(' ')[1]);
         float bonus = float.Parse(last.PlayerUI.LMSAmount.text.Split(' ')[1]);
         // The three-player share of that cash-out, shown and credited.
         Assert.Equal(0.125f * payout, bonus, 0.01f);
@@ -414,8 +415,8 @@ public class JobTests
         BetAndCashOutInTurn(seats);
 
         var last = seats[4].player;
-        Wait(() => last.PlayerUI.LMSCanvasGroup.gameObject.activeSelf, 8, "the transfer");
         float payout = float.Parse(last.PlayerUI.AmountText.text.Split(' ')[1]);
+        Wait(() => last.PlayerUI.LMSCanvasGroup.gameObject.activeSelf, 8, "the transfer");
         Assert.Equal(0.25f * payout, float.Parse(last.PlayerUI.LMSAmount.text.Split(' ')[1]), 0.01f);
         Assert.Equal(9 + 1.25f * payout, ServerWallet(last), 0.02f);
     }
