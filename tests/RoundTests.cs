@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The rules the round display and the start rest on; the round is driven packet by packet with
-/// the socket closed.
+/// the server's round updates switched off.
 /// </summary>
 public class RoundTests
 {
@@ -19,7 +19,7 @@ public class RoundTests
     public void CrashUpdatesMoveTheRoundAndTheTextsFollow()
     {
         Game.Open(register: false);
-        Engine.Invoke(() => SocketManager.instance.socket.DisconnectAsync());
+        Engine.Invoke(() => SocketManager.instance.socket.Off("crash"));
         var info = Engine.Invoke(() => Object.FindFirstObjectByType<GameInfoManager>());
         string Text(string field) => Engine.Invoke(() => Scenes.Get<TMP_Text>(info, field).text);
         void Send(Crash packet) => Engine.Invoke(() => GameManager.instance.CrashUpdate(packet));
