@@ -220,17 +220,16 @@ public class JobTests
         Wait(() => brokePlayer.Balance == 0, 10, "the cash-out");
 
         WaitBetting(2.5f);
+        Click(broke);
+        Assert.True(Engine.Invoke(() => brokePlayer.PlayerUI.WarningPanel.activeSelf && brokePlayer.PlayerUI.WarningText.text == "Insufficient Funds"));
         Click(mouse);
         Wait(() => player.State == PlayerState.ready, 5, "the bet");
+        Assert.Equal(PlayerState.idle, brokePlayer.State);
         Assert.Equal(99, ServerWallet(player));
         Wait(() => player.PlayerUI.StatusLabel.text == "READY" && player.PlayerUI.Balance.text == "EUR 99.00", 5, "the card");
         var row = Rows().Values.Single();
         Assert.Equal(("1", "1"), (row.ID.text, row.Balance.text));
         Assert.NotEqual("0", Scenes.Get<TMP_Text>(Find<UserDetailsManager>(), "_playerCountText").text);
-
-        Click(broke);
-        Assert.True(Engine.Invoke(() => brokePlayer.PlayerUI.WarningPanel.activeSelf && brokePlayer.PlayerUI.WarningText.text == "Insufficient Funds"));
-        Assert.Equal(PlayerState.idle, brokePlayer.State);
     }
 
     [Fact]
