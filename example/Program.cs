@@ -42,14 +42,13 @@ public static class Program
         {
             case "mouse" when words.Length >= 3:
                 nint device = MouseHandleBase + int.Parse(words[1]);
-                short delta = words.Length > 3 ? short.Parse(words[3]) : (short)120;
                 switch (words[2])
                 {
                     case "left": RawInputHelperFunctions.Send(device, NativeConstants.RI_MOUSE_LEFT_BUTTON_DOWN); break;
                     case "right": RawInputHelperFunctions.Send(device, NativeConstants.RI_MOUSE_RIGHT_BUTTON_DOWN); break;
                     case "right-up": RawInputHelperFunctions.Send(device, NativeConstants.RI_MOUSE_RIGHT_BUTTON_UP); break;
                     case "middle": RawInputHelperFunctions.Send(device, NativeConstants.RI_MOUSE_MIDDLE_BUTTON_DOWN); break;
-                    case "wheel": RawInputHelperFunctions.Send(device, NativeConstants.RI_MOUSE_WHEEL, delta); break;
+                    case "wheel": RawInputHelperFunctions.Send(device, NativeConstants.RI_MOUSE_WHEEL, words.Length > 3 ? short.Parse(words[3]) : (short)120); break;
                     default: output.WriteLine("unknown button: " + words[2]); break;
                 }
                 break;

@@ -208,7 +208,7 @@ namespace UnityEngine
                     mb._awoken = true;
                     SendMessage(mb, "Awake");
                 }
-                bool on = active && mb.enabled && go.activeInHierarchy;
+                bool on = active && mb.enabled;
                 if (on && !mb._enabledState)
                 {
                     mb._enabledState = true;
@@ -225,14 +225,13 @@ namespace UnityEngine
         }
 
         /// <summary>Builds a scene or prefab copy with its messages held back until all of it exists.</summary>
-        static void Build(Action build, List<GameObject> made)
+        static void Build(Action build)
         {
             int before = _objects.Count;
             _building++;
             try { build(); }
             finally { _building--; }
-            made.AddRange(_objects.Skip(before));
-            foreach (var go in made.ToList()) Refresh(go, false);
+            foreach (var go in _objects.Skip(before).ToList()) Refresh(go, false);
         }
 
         static readonly Assembly _engineAssembly = typeof(Object).Assembly;
@@ -281,7 +280,6 @@ namespace UnityEngine
         {
             var map = new Dictionary<Object, Object>();
             GameObject root = null;
-            var made = new List<GameObject>();
             Build(() =>
             {
                 root = CopyTree(original, map);
@@ -296,7 +294,7 @@ namespace UnityEngine
                     }
                 root.transform._parent = parent;
                 parent?._children.Add(root.transform);
-            }, made);
+            });
             return root;
         }
 
@@ -433,7 +431,7 @@ namespace UnityEngine
             _loading = null;
             foreach (var go in _objects.Where(o => o.transform.parent is null).ToList()) Destroy(go);
             _coroutines.Clear();
-            Guard(() => Build(_scenes[loading.index], new List<GameObject>()));
+            Guard(() => Build(_scenes[loading.index]));
             loading.op.progress = 1;
             loading.op.isDone = true;
         }
