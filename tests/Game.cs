@@ -73,14 +73,16 @@ static class Game
         Load(scene);
         Wait(() => Auth<TMP_Text>("_authTokenText").text != "" || AuthManager.AuthCompleted, 10);
         Token = AuthManager.Data.token;
-        if (register)
-        {
-            // The operator registers a terminal that has joined its room.
-            Wait(() => Shows("CONNECTED"), 10, "the connection");
-            Thread.Sleep(300);
-            Operator("register", new { token = Token });
-            Wait(() => AuthManager.AuthCompleted);
-        }
+        if (register) Register();
+    }
+
+    /// <summary>The operator registers the terminal once it has joined its room; it waits for the players.</summary>
+    public static void Register()
+    {
+        Wait(() => Shows("CONNECTED"), 10, "the connection");
+        Thread.Sleep(300);
+        Operator("register", new { token = Token });
+        Wait(() => AuthManager.AuthCompleted, 10, "the players");
     }
 
     /// <summary>Loads a scene again for the same terminal.</summary>

@@ -63,10 +63,7 @@ public class JobTests
         Assert.True(Engine.Invoke(() => Shows(SystemInfo.deviceUniqueIdentifier) && Shows(Token.ToString())));
         Assert.False(AuthManager.AuthCompleted);
 
-        Wait(() => Shows("CONNECTED"), 10, "the connection");
-        Thread.Sleep(300);
-        Operator("register", new { token = Token });
-        Wait(() => AuthManager.AuthCompleted, 10, "the players");
+        Register();
         Assert.Equal(4, AuthManager.Players.Count);
         Assert.Equal("Getting player data", Auth<TMP_Text>("_loadingText").text);
         Assert.False(Engine.Invoke(() => Auth<GameObject>("_authPanel").activeInHierarchy));
