@@ -5,8 +5,8 @@ using RawInput_dll;
 using UnityEngine;
 
 /// <summary>
-/// Starts the game as the engine would: registers the scenes, loads scene 0 and runs the frame
-/// loop, while stdin feeds the mice and keys, one command a line:
+/// Starts the game as the engine would: registers the scenes, loads the scene given (default 0)
+/// and runs the frame loop, while stdin feeds the mice and keys, one command a line:
 ///   mouse N left|right|right-up|middle|wheel D, unplug N, key Escape|UpArrow|DownArrow|Return,
 ///   dump, quit
 /// </summary>
@@ -19,7 +19,7 @@ public static class Program
     {
         Scenes.Configure(args.Length > 0 ? args[0] : "http://127.0.0.1:3000");
         Console.WriteLine("data folder: " + Application.dataPath);
-        Engine.Post(() => UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(0));
+        Engine.Post(() => UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(args.Length > 1 ? int.Parse(args[1]) : 0));
         var reader = new System.Threading.Thread(() =>
         {
             string line;
