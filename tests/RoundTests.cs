@@ -19,6 +19,8 @@ public class RoundTests
     public void CrashUpdatesMoveTheRoundAndTheTextsFollow()
     {
         Game.Open(register: false);
+        // The round starts from a countdown, whatever phase the server's round was in.
+        Game.WaitBetting();
         Engine.Invoke(() => SocketManager.instance.socket.Off("crash"));
         var info = Engine.Invoke(() => Object.FindFirstObjectByType<GameInfoManager>());
         string Text(string field) => Engine.Invoke(() => Scenes.Get<TMP_Text>(info, field).text);
