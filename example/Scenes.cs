@@ -112,7 +112,6 @@ public static class Scenes
         Set(info, "_endFade", 1f);
         Set(info, "_startColor", Color.white);
         Set(info, "_endColor", new Color(1, 0.2f, 0.2f));
-        Get<TMP_Text>(info, "_statusText").text = "PLACE YOUR BETS";
         Get<TMP_Text>(info, "_countDownLabel").text = "NEXT ROUND IN";
 
         var history = Child(canvas, "History").AddComponent<HistoryManager>();

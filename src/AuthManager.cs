@@ -25,7 +25,7 @@ public class AuthManager : MonoBehaviour
 
     /// <summary>
     /// Stays default until the first auth response arrives; the cashier calls check against default
-    /// and return early without ever invoking their callback.
+    /// and return early, the free-bet call with a default callback, the others without one.
     /// </summary>
     public static AuthResponse Data { get; private set; } = default;
     public static List<VirtualPlayer> Players { get; private set;} = new List<VirtualPlayer> ();
@@ -92,7 +92,7 @@ public class AuthManager : MonoBehaviour
             deviceId = SystemInfo.deviceUniqueIdentifier,
         };
 
-        UnityWebRequest request = CreateRequest(GameManager.instance.AuthApi, JsonUtility.ToJson(authData), "POST");
+        using UnityWebRequest request = CreateRequest(GameManager.instance.AuthApi, JsonUtility.ToJson(authData), "POST");
 
         yield return request.SendWebRequest();
 
@@ -162,7 +162,7 @@ public class AuthManager : MonoBehaviour
             deviceId = Data.id,
         };
 
-        UnityWebRequest request = CreateRequest(GameManager.instance.PlayerApi, JsonUtility.ToJson(authData), "GET");
+        using UnityWebRequest request = CreateRequest(GameManager.instance.PlayerApi, JsonUtility.ToJson(authData), "GET");
         request.SendWebRequest();
 
         while (!request.isDone)
@@ -280,7 +280,7 @@ public class AuthManager : MonoBehaviour
             gameType = GameManager.GameType
         };
 
-        var _client = CreateRequest(GameManager.instance.LastManStandingApi, JsonUtility.ToJson(request), "POST");
+        using var _client = CreateRequest(GameManager.instance.LastManStandingApi, JsonUtility.ToJson(request), "POST");
         _client.SendWebRequest();
 
         while (!_client.isDone)
@@ -318,7 +318,12 @@ public class AuthManager : MonoBehaviour
 
     public static async void GetFreeBetDetails(Action<HttpResponse, FreeBetCashierResponse> callback)
     {
-        if (Data.Equals(default(AuthResponse))) return;
+        // Calls back with defaults when it returns early, so the caller's guard is always cleared.
+        if (Data.Equals(default(AuthResponse)))
+        {
+            callback.Invoke(default, default);
+            return;
+        }
 
         // Uses the same request shape as the last-man call, with agent id and game type.
         LastManCashierRequest request = new LastManCashierRequest
@@ -327,13 +332,16 @@ public class AuthManager : MonoBehaviour
             gameType = GameManager.GameType
         };
 
-        var _client = CreateRequest(GameManager.instance.FreeBetApi, JsonUtility.ToJson(request), "POST");
+        using var _client = CreateRequest(GameManager.instance.FreeBetApi, JsonUtility.ToJson(request), "POST");
         _client.SendWebRequest();
 
         while (!_client.isDone)
         {
             if(GameManager.OnQuitCancellationToken.IsCancellationRequested)
+            {
+                callback.Invoke(default, default);
                 return;
+            }
 
             await Task.Yield();
         }

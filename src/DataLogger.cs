@@ -17,9 +17,10 @@ public class DataLogger : MonoBehaviour
     [SerializeField] private int _fileDeleteDay = 3;              // AFter how many days should it be deleted.
     /// <summary>
     /// The data path is part of each key, so every install location keeps its own file registry.
-    /// The array index follows the LogType order.
+    /// The array index follows the LogType order. The path is read on use, since the engine refuses
+    /// it while it loads the component.
     /// </summary>
-    private static readonly string[] _logFileKeys = { Application.dataPath + "generalEventLogPath", Application.dataPath + "networkEventLogPath"};    // Playerprefs registry to store log file paths between sessions.
+    private static string[] _logFileKeys => new[] { Application.dataPath + "generalEventLogPath", Application.dataPath + "networkEventLogPath"};    // Playerprefs registry to store log file paths between sessions.
     private List<string> _generalLogFiles; // Array of registered general log files.
     private List<string> _networkLogFiles; // Array of registered network log files.
 

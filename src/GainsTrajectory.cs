@@ -25,7 +25,8 @@ public class GainsTrajectory : MonoBehaviour
     {
         GameManager.OnStateChange -= OnGameStateChanged;
     }
-    private void Start()
+    // Awake, since GameManager's Start already raises the waiting state that redraws the curve.
+    private void Awake()
     {
         _c1Curve = new();
         _spriteRenderer = GetComponent<SpriteRenderer>();

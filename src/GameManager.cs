@@ -184,9 +184,10 @@ public class GameManager : MonoSingleton<GameManager>
     }
 
     // Start is called once before the first execution of Update after the MonoBehaviour is created
+    // State already starts as waiting, so its event is raised here for the round display to set up.
     private void Start()
     {
-        ChangeState(GameState.WaitingForSession);
+        OnStateChange?.Invoke(State);
     }
 
     // Update is called once per frame

@@ -70,7 +70,7 @@ public class JackpotManager : MonoBehaviour
             deviceId = GameManager.DeviceId,
             gameType = GameManager.GameType
         };
-        UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotAgentContributionApi, JsonUtility.ToJson(jackpotData), "POST");
+        using UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotAgentContributionApi, JsonUtility.ToJson(jackpotData), "POST");
         request.SendWebRequest();
         // Polls each frame instead of awaiting the operation so a quit can abandon the request;
         // the caller then sees null.
@@ -81,11 +81,11 @@ public class JackpotManager : MonoBehaviour
         }
         Debug.Log("JackpotAgentContribution: " + request.downloadHandler.text);
 
-        List<JackpotAgentContribution> jackpotList = new List<JackpotAgentContribution>();
+        List<JackpotAgentContribution> jackpotList = null;
         try
         {
-            // On a parse failure the empty list is returned, not null, so callers carry on with no
-            // entries.
+            // On a parse failure null is returned, so the caller skips the pass as it does without
+            // auth.
             jackpotList = Wrapper<JackpotAgentContribution>.DeserializeRawJsonList(request.downloadHandler.text);
         }
         catch (Exception e)
@@ -111,7 +111,7 @@ public class JackpotManager : MonoBehaviour
             agentId = AuthManager.Data.agentId,
             gameType = GameManager.GameType
         };
-        UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotApi, JsonUtility.ToJson(jackpotData), "POST");
+        using UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotApi, JsonUtility.ToJson(jackpotData), "POST");
         request.SendWebRequest();
         while(!request.isDone)
         {
@@ -120,7 +120,7 @@ public class JackpotManager : MonoBehaviour
         }
         Debug.Log("JackpotRequest: " + request.downloadHandler.text);
 
-        List<ApiJackpot> jackpotList = new List<ApiJackpot>();
+        List<ApiJackpot> jackpotList = null;
         try
         {
             jackpotList = Wrapper<ApiJackpot>.DeserializeRawJsonList(request.downloadHandler.text);
@@ -151,7 +151,7 @@ public class JackpotManager : MonoBehaviour
             playerId = playerID,
             jackpotAmount = amount
         };
-        UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotDropApi, JsonUtility.ToJson(jackpotDropData), "POST");
+        using UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotDropApi, JsonUtility.ToJson(jackpotDropData), "POST");
         request.SendWebRequest();
         while(!request.isDone)
         {
@@ -186,8 +186,8 @@ public class JackpotManager : MonoBehaviour
     private async void MonitorJackpots()
     {
         List<ApiJackpot> jackpots = await GetJackpots();
-        // Null means no auth or the app is quitting; either way the pass is skipped and the bet
-        // tags are kept for the next one.
+        // Null means no auth, a failed request or the app is quitting; either way the pass is
+        // skipped and the bet tags are kept for the next one.
         if(jackpots == null) return;
 
         List<JackpotAgentContribution> jackpotContributions = await GetJackpotAgentContribution();
@@ -208,10 +208,11 @@ public class JackpotManager : MonoBehaviour
         {
             // Indexes contributions by the jackpot's position, so the contribution list must be at
             // least as long as the jackpot list.
-            if(jackpotContributions[i].jackpotContributions > jackpots[i].lowLimitAmount)
+            if(jackpotContributions[i].jackpotContributions > jackpots[i].lowLimitAmount && _playerTags.Count > 0)
             {
                 // Player tags must parse as integers. Random.Range with ints excludes the upper
-                // bound, so the index stays in range while at least one tag exists.
+                // bound, so the index stays in range while at least one tag exists; with none, no
+                // one staked and nothing drops.
                 int luckyPlayerID = int.Parse(_playerTags[UnityEngine.Random.Range(0, _playerTags.Count)]);
                 // The drop amount sent is the tier's low limit, not the full contribution.
                 SendDropJackpot(jackpots[i]._id, luckyPlayerID, jackpots[i].lowLimitAmount);

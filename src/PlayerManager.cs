@@ -296,7 +296,8 @@ public class PlayerManager : MonoBehaviour
                 return;
             }
 
-            Player player = Players.Find(x => x.Tag.ToString() == tag);
+            // A player who unplugged since the cash-out still holds the seat and gets the award.
+            Player player = Players.Find(x => x.Tag.ToString() == tag) ?? _disconnectedPlayers.Find(x => x.Tag.ToString() == tag);
             EmitLastManStanding(lastmanRes, player, _cashedPlayers, winnings);
         });
     }
@@ -314,6 +315,12 @@ public class PlayerManager : MonoBehaviour
         Debug.Log("lms emit: " + JsonUtility.ToJson(lms));
         await MonoSingleton<SocketManager>.instance.EmitAsyncWithAckNTimeout("dropLastman", (response) => 
         {
+            if(response == null)
+            {
+                MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
+                MonoSingleton<GameManager>.instance.EventLogger.LogData("DropLastman Timeout", "Server Timeout", DataLogger.LogType.Network);
+                return;
+            }
             string result = response.GetValue<string>();
             Debug.Log("lms result: " + result);
             float winPercentage = 0;

@@ -16,6 +16,7 @@ public class SocketManager : MonoSingleton<SocketManager>
     public SocketIOClient.SocketIO socket { get; private set; }
 
     private Action _callbacks;
+    private readonly object _callbacksLock = new object();
     private float _disconnectedTime;
     private Action _countDisconnectedTime;
     
@@ -30,10 +31,15 @@ public class SocketManager : MonoSingleton<SocketManager>
     
     void Update()
     {
-        // Callbacks queued by socket threads run once here and are then dropped; anything queued
-        // during the invoke is cleared with them.
-        _callbacks?.Invoke();
-        _callbacks = null;
+        // Callbacks queued by socket threads are taken under the lock and run once here; anything
+        // queued during the invoke waits for the next frame.
+        Action callbacks;
+        lock (_callbacksLock)
+        {
+            callbacks = _callbacks;
+            _callbacks = null;
+        }
+        callbacks?.Invoke();
         // Only set while disconnected, so the down-time counter runs once per frame and stops
         // itself on reconnect or after 30 seconds.
         _countDisconnectedTime?.Invoke();
@@ -65,7 +71,7 @@ public class SocketManager : MonoSingleton<SocketManager>
         socket.ConnectAsync();
     }
 
-    void OnApplicationQuit() => socket.DisconnectAsync();
+    void OnApplicationQuit() => socket?.DisconnectAsync();
     
     public void JoinRoom()
     {
@@ -159,17 +165,21 @@ public class SocketManager : MonoSingleton<SocketManager>
         // Queues the call instead of running it, because the socket raises this event off the main
         // thread.
         socket.OnConnected += (s, e) =>
-            _callbacks += () => callback(
+        {
+            lock (_callbacksLock) _callbacks += () => callback(
                 s,
                 e);
+        };
     }
 
     public void SubscribeToOnDisconnected(Action<object, string> callback)
     {
         socket.OnDisconnected += (s, e) =>
-            _callbacks += () => callback(
+        {
+            lock (_callbacksLock) _callbacks += () => callback(
                 s,
                 e);
+        };
     }
     
     /// <summary>
@@ -180,7 +190,7 @@ public class SocketManager : MonoSingleton<SocketManager>
     {
         socket.On(
             eventName,
-            res => _callbacks += () => callback(res));
+            res => { lock (_callbacksLock) _callbacks += () => callback(res); });
     }
 
     /// <summary>

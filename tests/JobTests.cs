@@ -48,7 +48,15 @@ public class JobTests
         LoadScene loader = null;
         Wait(() => (loader = Object.FindFirstObjectByType<LoadScene>()) != null, 5, "the load scene");
         var bar = Scenes.Get<Image>(loader, "_loadStick");
-        Wait(() => Object.FindFirstObjectByType<GameManager>() != null, 10, "the game scene");
+        // In its first frame, before any round update, the round display shows the waiting state.
+        (string, string) shown = default;
+        Wait(() =>
+        {
+            var info = Object.FindFirstObjectByType<GameInfoManager>();
+            if (info != null) shown = (Scenes.Get<TMP_Text>(info, "_statusText").text, Scenes.Get<TMP_Text>(info, "_countDownText").text);
+            return info != null;
+        }, 10, "the game scene");
+        Assert.Equal(("PLACE YOUR BETS", "..."), shown);
 
         Assert.Equal(1f, bar.fillAmount);
         Assert.True(loader == null);
@@ -316,13 +324,29 @@ public class JobTests
     {
         Open();
         var (mouse, player) = Seat();
-        WaitBetting(2.5f);
+        var tiers = Scenes.Get<System.Collections.Generic.List<JackpotUI>>(Find<JackpotManager>(), "_jackpots");
+        // A round that nobody staked drops nothing, without a fault, and the tier waits.
+        Operator("jackpot", new { type = "bronze", contribution = 60 });
+        var errors = new StringWriter();
+        var console = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            WaitBetting();
+            WaitState(GameState.EndedSession, 30);
+            Wait(() => tiers.Count == 3, 5, "the tiers");
+            WaitBetting(2.5f);
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        Assert.DoesNotContain("JackpotManager", errors.ToString());
         Click(mouse);
         Wait(() => player.State == PlayerState.ready, 5, "the bet");
         Operator("jackpot", new { type = "bronze", contribution = 60 });
 
         WaitState(GameState.EndedSession, 120);
-        var tiers = Scenes.Get<System.Collections.Generic.List<JackpotUI>>(Find<JackpotManager>(), "_jackpots");
         Wait(() => tiers.Count == 3, 5, "the tiers");
         var labels = tiers.Select(j => j.Label.text);
         Assert.Equal(new[] { "Bronze Jackpot", "Silver Jackpot", "Gold Jackpot" }, labels);
@@ -408,7 +432,11 @@ public class JobTests
         var seats = Enumerable.Range(0, 5).Select(_ => Seat()).ToList();
         Operator("fund", new { token = Token, playerId = 5, amount = 10 });
         Wait(() => seats[4].player.Balance == 10, 10, "the fifth player's funds");
-        BetAndCashOutInTurn(seats);
+        // The last player unplugs as it cashes out, before the last-man details arrive.
+        void Unplug(string tag, float stake, float winnings) { if (tag == "5") Command($"unplug {seats[4].mouse}"); }
+        Player.OnCashOut += Unplug;
+        try { BetAndCashOutInTurn(seats); }
+        finally { Player.OnCashOut -= Unplug; }
 
         var last = seats[4].player;
         float payout = float.Parse(last.PlayerUI.AmountText.text.Split(' ')[1]);
@@ -473,7 +501,7 @@ public class JobTests
             File.WriteAllText(recent, "Event, Details, Time(s)\n");
             File.SetCreationTime(old, DateTime.Now.AddDays(-5));
             File.SetCreationTime(recent, DateTime.Now.AddDays(-2));
-            var keys = (string[])typeof(DataLogger).GetField("_logFileKeys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var keys = (string[])typeof(DataLogger).GetProperty("_logFileKeys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             Engine.Invoke(() => PlayerPrefs.SetString(keys[0], Wrapper<string>.WrapAndSerializeRawList(new() { old, recent })));
         });
 

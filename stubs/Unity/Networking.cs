@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (see Engine.cs): UnityWebRequest over real HTTP.
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
@@ -11,12 +12,13 @@ namespace UnityEngine.Networking
     public class DownloadHandlerBuffer : DownloadHandler { }
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient _client = new() { Timeout = TimeSpan.FromSeconds(10) };
         readonly string _url, _method;
         string _contentType = "application/octet-stream";
         UnityWebRequestAsyncOperation _operation;
+        readonly CancellationTokenSource _abort = new();
 
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
@@ -43,8 +45,8 @@ namespace UnityEngine.Networking
                         request.Content = new ByteArrayContent(uploadHandler.data);
                         request.Content.Headers.TryAddWithoutValidation("Content-Type", _contentType);
                     }
-                    using var response = await _client.SendAsync(request);
-                    string text = await response.Content.ReadAsStringAsync();
+                    using var response = await _client.SendAsync(request, _abort.Token);
+                    string text = await response.Content.ReadAsStringAsync(_abort.Token);
                     if (downloadHandler != null) downloadHandler.text = text;
                 }
                 catch (Exception)
@@ -56,5 +58,8 @@ namespace UnityEngine.Networking
             });
             return _operation;
         }
+
+        /// <summary>Aborts a request still in flight, as Unity's Dispose does.</summary>
+        public void Dispose() => _abort.Cancel();
     }
 }
