@@ -58,12 +58,12 @@ public class ActiveColorTinter : MonoBehaviour
         _returnState = 0f;
         while (_returnState < _returnTime)
         {
-            // The lerp uses elapsed seconds directly as its parameter, so the colour reaches the
-            // original after 1 second whatever _returnTime is.
-            image.color = Color.Lerp(_newColor, OriginalColor, _returnState);
+            // Elapsed seconds over _returnTime, so the colour reaches the original as the fade ends.
+            image.color = Color.Lerp(_newColor, OriginalColor, _returnState / _returnTime);
             _returnState += Time.deltaTime;
             yield return null;
         }
+        image.color = OriginalColor;
     }
 
 

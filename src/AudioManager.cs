@@ -46,7 +46,8 @@ public class AudioManager : MonoSingleton<AudioManager>
 
     private void OnEnable()
     {
-        RegisterSources();
+        // The sources are added once and kept when the manager is enabled again.
+        if (_airplaneAudio == null) RegisterSources();
         GameManager.OnStateChange += OnGameStateChanged;
     }
     private void OnDisable()

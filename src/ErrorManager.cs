@@ -25,7 +25,7 @@ public class ErrorManager : MonoSingleton<ErrorManager>
         if (!GameManager.DebugMode)
             return;
 
-        _background.color = _warningColor;
+        _background.color = _errorColor;
         ShowPrompt($"Error: {error}");
     }
 

@@ -49,13 +49,11 @@ public class GainsTrajectory : MonoBehaviour
     {
         Vector3 screenBot = _cam.ScreenToWorldPoint(new Vector3(0, 0, _cam.nearClipPlane));
 
-        // If either coordinate lies past the bottom-left screen corner, both are moved to that
-        // corner.
-        if (startPos.x < screenBot.x || startPos.y < screenBot.y)
-        {
+        // A coordinate that lies past the bottom-left screen corner is moved to that corner's.
+        if (startPos.x < screenBot.x)
             startPos.x = screenBot.x;
+        if (startPos.y < screenBot.y)
             startPos.y = screenBot.y;
-        }
 
         // The sprite's scale equals the span and its position the midpoint, so it fills the box
         // between the two ends.

@@ -59,6 +59,7 @@ public static class HelperFunctions
             time += Time.deltaTime;
             yield return null;
         }
+        fadeFunc(max);
         OnCompleted();
     }
 

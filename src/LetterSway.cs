@@ -101,8 +101,10 @@ public class LetterSway : MonoBehaviour
         // The length is left unchanged.
         Vector2 destPos = right ? new Vector2(l1.FrontEnd.x + connector.rect.width, Mathf.Lerp(l1.FrontEnd.y, 0f, 0.3f))
                                 : new Vector2(l1.RearEnd.x - connector.rect.width, Mathf.Lerp(l1.FrontEnd.y, 0f, 0.3f));
-        var midLetter = (l1.RearEnd + destPos) / 2f;
-        var lenVector = l1.RearEnd - destPos;
+        // The loose end hangs from the edge that faced the dropped letter.
+        var edge = right ? l1.FrontEnd : l1.RearEnd;
+        var midLetter = (edge + destPos) / 2f;
+        var lenVector = edge - destPos;
         float eulerZ = Vector2.SignedAngle(Vector3.right, lenVector);
         connector.anchoredPosition = midLetter;
         connector.eulerAngles = new Vector3(0f, 0f, eulerZ);

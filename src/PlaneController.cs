@@ -70,9 +70,8 @@ public class PlaneController : MonoBehaviour
         if (_timer < 0)
         {
             _timer = _timeToChangePos;
-            // The z of the offset is taken from the desired position and added again above, so z
-            // ends up at twice that value.
-            _posOffset = new Vector3(UnityEngine.Random.Range(_minOffset.x, _maxOffset.x), UnityEngine.Random.Range(_minOffset.y, _maxOffset.y), _desiredPos.z);
+            // The offset moves only x and y; z stays at the desired position's.
+            _posOffset = new Vector3(UnityEngine.Random.Range(_minOffset.x, _maxOffset.x), UnityEngine.Random.Range(_minOffset.y, _maxOffset.y), 0f);
         }
         else
         {

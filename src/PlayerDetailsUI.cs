@@ -227,9 +227,9 @@ public class PlayerDetailsUI : MonoBehaviour
         StatusBck.fillAmount = 0;
         HelperFunctions.Fade(0, 1, _statusStateConfigs[intState].SwitchDuration, ((t) =>
         {
-            // Damped wobble: sin(4t)/(1+t) swells the label by up to 15% and settles as t reaches
-            // 1.
-            StatusLabel.rectTransform.localScale = Vector3.one + (1f / (1 + t)) * Mathf.Sin(4 * t) * incr;
+            // Damped wobble: sin(4 pi t)/(1+t) swells the label by up to 15% and settles as t
+            // reaches 1.
+            StatusLabel.rectTransform.localScale = Vector3.one + (1f / (1 + t)) * Mathf.Sin(4 * Mathf.PI * t) * incr;
             // Label is fully visible after a quarter of the switch duration; the background fills
             // by the halfway point.
             StatusLabel.alpha = Mathf.Clamp01(t * 4);

@@ -49,6 +49,8 @@ public class PlayerManager : MonoBehaviour
         Player.OnPlaceBet += OnPlaceBet;
         Player.OnCashOut += OnCashOut;
         PlayerDetailsUI.PlayerUIToggled += OnPlayerUIToggled;
+        // The seats' handlers are static, so they stop and start again with their manager.
+        foreach (Player player in Players.Concat(_disconnectedPlayers)) player.SubscribeToInput();
     }
 
     private void OnDisable()
@@ -62,6 +64,7 @@ public class PlayerManager : MonoBehaviour
         Player.OnPlaceBet -= OnPlaceBet;
         Player.OnCashOut -= OnCashOut;
         PlayerDetailsUI.PlayerUIToggled -= OnPlayerUIToggled;
+        foreach (Player player in Players.Concat(_disconnectedPlayers)) player.DeSubscripeToInput();
     }
 
     private void Start()

@@ -99,6 +99,7 @@ public class SettingsMenu : MonoBehaviour
         }
         else if(_settingsOpen && _menuContent.Count == 1)
         {
+            ResetButtonTint();
             _settingsPanel.SetActive(false);
             _settingsInfo.UnTint();
             _settingsOpen = false;

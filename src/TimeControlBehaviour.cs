@@ -55,8 +55,9 @@ public class TimeControlBehaviour : PlayableBehaviour
                     break;
             }
             // This is recomputed on every frame that is still FreeSkipping once 6 seconds or less
-            // remain, and FindBestJuggleCycle also sets the state.
-            if(_state == TimeControlState.FreeSkipping && GameManager.instance.Crash.timerCountdown <= 6f)
+            // remain, and FindBestJuggleCycle also sets the state. With no countdown left there is
+            // nothing to match, so the cutscene keeps skipping.
+            if(_state == TimeControlState.FreeSkipping && GameManager.instance.Crash.timerCountdown <= 6f && GameManager.instance.Crash.timerCountdown > 0)
             {
                 _skips = FindBestJuggleCycle(playableDirector, GameManager.instance.Crash.timerCountdown);
             }

@@ -83,8 +83,9 @@ public class UserDetailsManager : MonoBehaviour
         userUI.Balance.text = stake.ToString();
         userUI.ID.text = id;
 
-        // A second bet with the same id replaces the stored row, but the earlier row object stays
-        // in the scene.
+        // A second bet with the same id replaces the stored row, and the earlier row is destroyed.
+        if (_users.TryGetValue(id, out var oldUserUI))
+            Destroy(oldUserUI.gameObject);
         _users[id] = userUI;
         
         //Here To Restablish Player Count

@@ -118,6 +118,10 @@ public class JobTests
         var trajectory = Find<GainsTrajectory>().GetComponent<SpriteRenderer>();
         var plane = Find<PlaneController>();
         TMP_Text Text(string field) => Scenes.Get<TMP_Text>(info, field);
+        // Enabled again, the sound manager keeps its sources.
+        var airplane = Scenes.Get<RegisteredAudioSource>(AudioManager.instance, "_airplaneAudio");
+        Engine.Invoke(() => { AudioManager.instance.enabled = false; AudioManager.instance.enabled = true; });
+        Assert.Same(airplane, Scenes.Get<RegisteredAudioSource>(AudioManager.instance, "_airplaneAudio"));
 
         NextRoundCrashesAt(3);
         Wait(() => GameManager.instance.Crash.timerCountdown < 2);
@@ -152,6 +156,9 @@ public class JobTests
             Assert.True(Played(SoundClips.Whoosh));
             Assert.False(trajectory.enabled);
         });
+        // Past its end with no countdown left, the cutscene keeps a speed it can play at.
+        Assert.False(Engine.WaitUntil(() => GameManager.instance.State == GameState.EndedSession
+            && director.playableGraph.GetRootPlayable(0).GetSpeed() > 10, 0.8));
         var newest = Scenes.Get<System.Collections.Generic.List<GainsHistoryUI>>(GameManager.instance.HistoryManager, "_gains").Last(g => g.gameObject.activeSelf);
         Assert.Equal("3x", newest.Text);
         Assert.Equal(GameManager.instance.HistoryManager.GetGainColor(3), Scenes.Get<TMP_Text>(newest, "_text").color);
@@ -181,6 +188,14 @@ public class JobTests
         Assert.Same(second, player);
         Assert.False(Engine.Invoke(() => second.PlayerUI.WarningPanel.activeSelf));
         Assert.Equal(5, Players.Count);
+
+        // Once the scene is loaded again, the old seat no longer takes its mouse's clicks.
+        Load(1);
+        Wait(() => AuthManager.AuthCompleted, 10, "the players");
+        WaitBetting(2.5f);
+        Command($"mouse {seats[0].mouse} left");
+        Assert.False(Engine.WaitUntil(() => seats[0].player.State != PlayerState.idle, 1));
+        Assert.Equal(100, ServerWallet(seats[0].player));
     }
 
     [Fact]
@@ -366,6 +381,16 @@ public class JobTests
         Operator("freebet", new { token = Token, playerId = player.Tag, amount = 5 });
         var jet = Find<JetFreeBetManager>();
         Wait(() => jet.CurrentFreeBet.freebetAmount == 5, 5, "the jet");
+        // While a letter drops, the loose connector after it hangs from the next letter's facing edge.
+        var letters = Scenes.Get<LetterSway>(jet, "_letterSway");
+        int dropped = -1;
+        Wait(() => (dropped = Scenes.Get<int>(letters, "_droppedNumber")) != -1, 10, "the drop");
+        Engine.Invoke(() =>
+        {
+            var next = Scenes.Get<SwayElement[]>(letters, "_letters")[dropped + 1];
+            var connector = Scenes.Get<RectTransform[]>(letters, "_connectors")[dropped];
+            Assert.Equal(next.FrontEnd.x + connector.rect.width / 2, connector.anchoredPosition.x, 0.01f);
+        });
         Wait(() => player.State == PlayerState.freebet && player.PlayerUI.FreeBetAmountText.text == "EUR 5.00", 15, "the free bet");
         Assert.True(player.FreebetActive);
         Assert.True(Scenes.Get<Coffee.UIExtensions.UIParticle>(jet, "_explosion").particles[0].PlayCount > 0);
@@ -479,6 +504,10 @@ public class JobTests
 
         Key("Escape");
         Assert.False(Scenes.Get<GameObject>(menu, "_settingsPanel").activeSelf);
+        // The error prompt has faded out fully when it hides.
+        var prompt = Scenes.Get<Image>(ErrorManager.instance, "_background").gameObject;
+        Wait(() => !prompt.activeSelf, 10, "the prompt to hide");
+        Assert.Equal(0, Scenes.Get<TMP_Text>(ErrorManager.instance, "_text").alpha, 0.01f);
         Key("Escape");
         Key("DownArrow");
         Key("DownArrow");
