@@ -300,7 +300,7 @@ public class PlayerManager : MonoBehaviour
             }
 
             // A player who unplugged since the cash-out still holds the seat and gets the award.
-            Player player = Players.Find(x => x.Tag.ToString() == tag) ?? _disconnectedPlayers.Find(x => x.Tag.ToString() == tag);
+            Player player = Players.Concat(_disconnectedPlayers).FirstOrDefault(x => x.Tag.ToString() == tag);
             EmitLastManStanding(lastmanRes, player, _cashedPlayers, winnings);
         });
     }

@@ -165,21 +165,17 @@ public class SocketManager : MonoSingleton<SocketManager>
         // Queues the call instead of running it, because the socket raises this event off the main
         // thread.
         socket.OnConnected += (s, e) =>
-        {
-            lock (_callbacksLock) _callbacks += () => callback(
+            QueueCallback(() => callback(
                 s,
-                e);
-        };
+                e));
     }
 
     public void SubscribeToOnDisconnected(Action<object, string> callback)
     {
         socket.OnDisconnected += (s, e) =>
-        {
-            lock (_callbacksLock) _callbacks += () => callback(
+            QueueCallback(() => callback(
                 s,
-                e);
-        };
+                e));
     }
     
     /// <summary>
@@ -190,7 +186,15 @@ public class SocketManager : MonoSingleton<SocketManager>
     {
         socket.On(
             eventName,
-            res => { lock (_callbacksLock) _callbacks += () => callback(res); });
+            res => QueueCallback(() => callback(res)));
+    }
+
+    /// <summary>
+    /// Socket threads add to the queue under the lock that Update takes it with.
+    /// </summary>
+    private void QueueCallback(Action callback)
+    {
+        lock (_callbacksLock) _callbacks += callback;
     }
 
     /// <summary>

@@ -359,7 +359,6 @@ public class JobTests
         Assert.DoesNotContain("JackpotManager", errors.ToString());
         Click(mouse);
         Wait(() => player.State == PlayerState.ready, 5, "the bet");
-        Operator("jackpot", new { type = "bronze", contribution = 60 });
 
         WaitState(GameState.EndedSession, 120);
         Wait(() => tiers.Count == 3, 5, "the tiers");
