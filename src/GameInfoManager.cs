@@ -68,7 +68,7 @@ public class GameInfoManager : MonoBehaviour
     {
         // Gains that arrive outside a running round are ignored, leaving the reset "1.00x" or the
         // final value on screen.
-        if (MonoSingleton<GameManager>.instance.State == GameState.RunningSession)
+        if (GameManager.instance.State == GameState.RunningSession)
         {
             _gainsText.text = _gains.RoundFloatToString(2) + "x";
             ScaleGainsFont(_gains);
@@ -113,7 +113,7 @@ public class GameInfoManager : MonoBehaviour
 
     void UpdateBackgroundHighlightColor(float gains)
     {
-        Color c = Color.Lerp(Color.white, MonoSingleton<GameManager>.instance.HistoryManager.GetGainColor(gains), _backgroundHighlightLerpVal);
+        Color c = Color.Lerp(Color.white, GameManager.instance.HistoryManager.GetGainColor(gains), _backgroundHighlightLerpVal);
         // Alpha comes from the fade state, not the lerped gain color.
         c.a = _workingBckHighlightAlpha;
         _backgroundHiglight.color = c;
@@ -141,7 +141,7 @@ public class GameInfoManager : MonoBehaviour
                 break;
             case GameState.EndedSession:
                 // Captured once so the one-second fade-out keeps tinting with the final odds.
-                var worthyOdds = MonoSingleton<GameManager>.instance.Crash.generatedOdds;
+                var worthyOdds = GameManager.instance.Crash.generatedOdds;
                 HelperFunctions.Fade(0,1,1, new((t) =>
                 {
                     _workingBckHighlightAlpha = Mathf.Lerp(_backgroundHighlightAlpha, 0f, t);
@@ -155,7 +155,7 @@ public class GameInfoManager : MonoBehaviour
                 HelperFunctions.Fade(0,1,1, new((t) =>
                 {
                     _workingBckHighlightAlpha = Mathf.Lerp(0f, _backgroundHighlightAlpha, t);
-                    UpdateBackgroundHighlightColor(MonoSingleton<GameManager>.instance.Crash.currentOdds);
+                    UpdateBackgroundHighlightColor(GameManager.instance.Crash.currentOdds);
                 }));
                 break;
         }

@@ -29,7 +29,7 @@ public class HorizontalGraphCord: MonoBehaviour
     {
         _time += _speed * Time.deltaTime;
         _material.SetFloat("_time", _time);
-        if (MonoSingleton<GameManager>.instance.State == GameState.WaitingForSession)
+        if (GameManager.instance.State == GameState.WaitingForSession)
         {
             // Speed only eases toward _finalSpeed while waiting; after a round ends it stays 0
             // until then.

@@ -70,7 +70,7 @@ public class JackpotManager : MonoBehaviour
             deviceId = GameManager.DeviceId,
             gameType = GameManager.GameType
         };
-        using UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotAgentContributionApi, JsonUtility.ToJson(jackpotData), "POST");
+        using UnityWebRequest request = AuthManager.CreateRequest(GameManager.instance.JackpotAgentContributionApi, JsonUtility.ToJson(jackpotData), "POST");
         request.SendWebRequest();
         // Polls each frame instead of awaiting the operation so a quit can abandon the request;
         // the caller then sees null.
@@ -90,8 +90,8 @@ public class JackpotManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-            MonoSingleton<GameManager>.instance.EventLogger.LogData("Failed getting Jackpot Agent Contribution", e.Message, DataLogger.LogType.Network);
+            ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+            GameManager.instance.EventLogger.LogData("Failed getting Jackpot Agent Contribution", e.Message, DataLogger.LogType.Network);
             Debug.Log("Jackpot Agent Contribution failed" + e);
         }
 
@@ -111,7 +111,7 @@ public class JackpotManager : MonoBehaviour
             agentId = AuthManager.Data.agentId,
             gameType = GameManager.GameType
         };
-        using UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotApi, JsonUtility.ToJson(jackpotData), "POST");
+        using UnityWebRequest request = AuthManager.CreateRequest(GameManager.instance.JackpotApi, JsonUtility.ToJson(jackpotData), "POST");
         request.SendWebRequest();
         while(!request.isDone)
         {
@@ -127,8 +127,8 @@ public class JackpotManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-            MonoSingleton<GameManager>.instance.EventLogger.LogData("Failed getting Jackpots", e.Message, DataLogger.LogType.Network);
+            ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+            GameManager.instance.EventLogger.LogData("Failed getting Jackpots", e.Message, DataLogger.LogType.Network);
             Debug.Log("Jackpot Api failed" + e);
         }
 
@@ -151,7 +151,7 @@ public class JackpotManager : MonoBehaviour
             playerId = playerID,
             jackpotAmount = amount
         };
-        using UnityWebRequest request = AuthManager.CreateRequest(MonoSingleton<GameManager>.instance.JackpotDropApi, JsonUtility.ToJson(jackpotDropData), "POST");
+        using UnityWebRequest request = AuthManager.CreateRequest(GameManager.instance.JackpotDropApi, JsonUtility.ToJson(jackpotDropData), "POST");
         request.SendWebRequest();
         while(!request.isDone)
         {
@@ -167,8 +167,8 @@ public class JackpotManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-            MonoSingleton<GameManager>.instance.EventLogger.LogData("Failed sending DropJackpot", e.Message, DataLogger.LogType.Network);
+            ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+            GameManager.instance.EventLogger.LogData("Failed sending DropJackpot", e.Message, DataLogger.LogType.Network);
             Debug.Log("Drop Jackpot failed" + e);
         }
 
@@ -228,6 +228,6 @@ public class JackpotManager : MonoBehaviour
         {
             return;
         }
-        MonoSingleton<GameManager>.instance.EventLogger.LogData("DropJackpot Successfull", string.Format("Jackpot sent to Player: {0}", playerID), DataLogger.LogType.Network);
+        GameManager.instance.EventLogger.LogData("DropJackpot Successfull", string.Format("Jackpot sent to Player: {0}", playerID), DataLogger.LogType.Network);
     }
 }

@@ -47,7 +47,7 @@ public class JetFreeBetManager : MonoBehaviour
     {
         CurrentFreeBet = freeBet;
         _jetStream.gameObject.SetActive(true);
-        AudioSource sfx = MonoSingleton<AudioManager>.instance.PlaySfx(SoundClips.FreebetEntry);
+        AudioSource sfx = AudioManager.instance.PlaySfx(SoundClips.FreebetEntry);
         await HelperFunctions.Fade_
         (
             0, 1, 
@@ -84,9 +84,9 @@ public class JetFreeBetManager : MonoBehaviour
         );
 
         sfx.Stop();
-        MonoSingleton<AudioManager>.instance.PlaySfx(SoundClips.FreebetExit);
+        AudioManager.instance.PlaySfx(SoundClips.FreebetExit);
         await _letterSway.DropNumber(index, player.PlayerUI);
-        MonoSingleton<AudioManager>.instance.PlaySfx(SoundClips.GlassShatter);
+        AudioManager.instance.PlaySfx(SoundClips.GlassShatter);
         _explosion.rectTransform.position = _letterSway.GetLetterRectAndDisable(index).position;
         _explosion.particles[0].Play();
         // The player is credited only after the animation finishes.

@@ -52,7 +52,7 @@ public class LastManStandingManager : MonoBehaviour
 
     private async void TriggerLastManStanding(Player lastMan, float amount)
     {
-        MonoSingleton<AudioManager>.instance.PlaySfx(SoundClips.LastManStanding);
+        AudioManager.instance.PlaySfx(SoundClips.LastManStanding);
         _currentPlayer = lastMan;
         _currentAmount = amount;
         // The water is reset before the container opens so a previous award's level never shows.

@@ -170,7 +170,7 @@ public class Player
             case PlayerState.idle:
                 // Bets are refused in the last 1.5 seconds of the countdown so the request can
                 // reach the server before betting closes.
-                if (MonoSingleton<GameManager>.instance.Crash.canPlaceBet && (MonoSingleton<GameManager>.instance.Crash.timerCountdown > 1.5f))
+                if (GameManager.instance.Crash.canPlaceBet && (GameManager.instance.Crash.timerCountdown > 1.5f))
                 {
                     var stake = PlayLevel * BasePlayLevel;
                     // The stake may be covered by cash balance and bonus together, e.g. balance 3
@@ -185,14 +185,14 @@ public class Player
                 break;
             case PlayerState.ready:
             case PlayerState.ready_Freebet:
-                if (!MonoSingleton<GameManager>.instance.Crash.canPlaceBet
-                    && MonoSingleton<GameManager>.instance.State == GameState.RunningSession)
+                if (!GameManager.instance.Crash.canPlaceBet
+                    && GameManager.instance.State == GameState.RunningSession)
                 {
                     CashoutBet();
                 }
                 break;
             case PlayerState.freebet:
-                if (MonoSingleton<GameManager>.instance.Crash.canPlaceBet && (MonoSingleton<GameManager>.instance.Crash.timerCountdown > 1.5f))
+                if (GameManager.instance.Crash.canPlaceBet && (GameManager.instance.Crash.timerCountdown > 1.5f))
                 {
                     PlaceBet(_currentFreeBetAmount);
                 }
@@ -226,7 +226,7 @@ public class Player
         PlayerUI.UpdatePlayLevelText(PlayLevel * BasePlayLevel);
         BonusEligibilityCheck(PlayLevel * BasePlayLevel);
 
-        if (State == PlayerState.idle && MonoSingleton<GameManager>.instance.State == GameState.WaitingForSession)
+        if (State == PlayerState.idle && GameManager.instance.State == GameState.WaitingForSession)
             PlayerUI.UpdateAmountText(PlayLevel * BasePlayLevel);
     }
 
@@ -252,14 +252,14 @@ public class Player
         _rightClickUpdate?.Invoke();
 
         if (!_autoPlayer) return;
-        switch (MonoSingleton<GameManager>.instance.State)
+        switch (GameManager.instance.State)
         {
             case GameState.WaitingForSession:
                 // Auto-play tries to bet once the countdown reaches 3.5 seconds; ProcessLeftClick
                 // still requires more than 1.5 seconds, so the usable window is 3.5 to 1.5.
                 if ((State == PlayerState.idle || State == PlayerState.freebet)
                     && _networkStatus == PlayerNetworkStatus.Idle
-                    && MonoSingleton<GameManager>.instance.Crash.timerCountdown <= 3.5f)
+                    && GameManager.instance.Crash.timerCountdown <= 3.5f)
                 {
                     ProcessLeftClick();
                     // A new random cash-out target between 1x and 4000x is drawn for each auto
@@ -270,7 +270,7 @@ public class Player
             case GameState.RunningSession:
                 if ((State == PlayerState.ready || State == PlayerState.ready_Freebet)
                  && _networkStatus == PlayerNetworkStatus.Idle
-                    && MonoSingleton<GameManager>.instance.Crash.currentOdds >= _autoCashoutOdds)
+                    && GameManager.instance.Crash.currentOdds >= _autoCashoutOdds)
                 {
                     ProcessLeftClick();
                 }
@@ -323,7 +323,7 @@ public class Player
         VirtualPlayer player = players.Find(x => x.id == _playerID);
         if (player.Equals(default(VirtualPlayer)))
         {
-            MonoSingleton<GameManager>.instance.EventLogger.LogData("Get Player Details Failed",
+            GameManager.instance.EventLogger.LogData("Get Player Details Failed",
                     "Empty player details, Source: ExtractPlayerData - Player.cs",
                     DataLogger.LogType.General);
             return default;
@@ -367,7 +367,7 @@ public class Player
 
     private async void PlaceBet(float stake)
     {
-        if (!MonoSingleton<SocketManager>.instance.Connected) return;
+        if (!SocketManager.instance.Connected) return;
         // Only one bet or cash-out request per seat is in flight at a time; the status is reset
         // first thing in the reply handler so every outcome, including timeout, releases it.
         if (_networkStatus != PlayerNetworkStatus.Idle)
@@ -381,7 +381,7 @@ public class Player
         var data = new PlaceBetData
         {
             stake = Math.Round(Convert.ToDecimal(stake), 4),
-            roundId = MonoSingleton<GameManager>.instance.Crash.roundId,
+            roundId = GameManager.instance.Crash.roundId,
             deviceId = GameManager.DeviceId,
             cashierId = GameManager.CashierId,
             playerId = Tag.ToString(),
@@ -391,10 +391,10 @@ public class Player
         // it back to Waiting.
         PlayerUI.SwitchStatusState(PlayerDetailsUI.StatusStates.Ready);
         Debug.Log($"place bet data Sent: {JsonSerializer.Serialize(data)}");
-        MonoSingleton<GameManager>.instance.EventLogger.LogData("PlaceBet Request Sent: ", JsonSerializer.Serialize(data), DataLogger.LogType.Network);
+        GameManager.instance.EventLogger.LogData("PlaceBet Request Sent: ", JsonSerializer.Serialize(data), DataLogger.LogType.Network);
 
         float sendPlaceBetTime = Time.time;
-        await MonoSingleton<SocketManager>.instance.EmitAsyncWithAckNTimeout("placeBet",
+        await SocketManager.instance.EmitAsyncWithAckNTimeout("placeBet",
             (res) =>
             {
                 _networkStatus = PlayerNetworkStatus.Idle;
@@ -402,7 +402,7 @@ public class Player
                 if (res == null)
                 {
                     if (GameManager.DebugMode) PlayerUI.ShowWarningTemp(_checkConnectionError);
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("PlaceBet Timeout", "Server Timeout", DataLogger.LogType.Network);
+                    GameManager.instance.EventLogger.LogData("PlaceBet Timeout", "Server Timeout", DataLogger.LogType.Network);
                     PlayerUI.SwitchStatusState(PlayerDetailsUI.StatusStates.Waiting);
                     return;
                 }
@@ -411,7 +411,7 @@ public class Player
                 {
                     var x = res.GetValue<string>();
                     Debug.Log("place bet result: " + x);
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("PlaceBet Response Received: "
+                    GameManager.instance.EventLogger.LogData("PlaceBet Response Received: "
                     , $"Response Time: {Time.time - sendPlaceBetTime}, Response: {x}"
                     , DataLogger.LogType.Network);
 
@@ -432,8 +432,8 @@ public class Player
                 }
                 catch (Exception e)
                 {
-                    MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("PlaceBet Failed", $"{e.Message}", DataLogger.LogType.Network);
+                    ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+                    GameManager.instance.EventLogger.LogData("PlaceBet Failed", $"{e.Message}", DataLogger.LogType.Network);
                     PlayerUI.SwitchStatusState(PlayerDetailsUI.StatusStates.Waiting);
                 }
             }, GameManager.EmitTimeout, JsonSerializer.Serialize(data));
@@ -441,7 +441,7 @@ public class Player
 
     private async void CashoutBet()
     {
-        if (!MonoSingleton<SocketManager>.instance.Connected) return;
+        if (!SocketManager.instance.Connected) return;
         // Without stored bet details there is no ticket to cash out.
         if (_currentBetDetails.Equals(default(PlaceBetResponseData))) return;
         if (_networkStatus != PlayerNetworkStatus.Idle)
@@ -456,12 +456,12 @@ public class Player
         {
             deviceId = GameManager.DeviceId,
             ticketId = _currentBetDetails.id,
-            odd = MonoSingleton<GameManager>.instance.Crash.currentOdds
+            odd = GameManager.instance.Crash.currentOdds
         };
-        MonoSingleton<GameManager>.instance.EventLogger.LogData("Cashout request sent: ", JsonUtility.ToJson(cashoutData), DataLogger.LogType.Network);
+        GameManager.instance.EventLogger.LogData("Cashout request sent: ", JsonUtility.ToJson(cashoutData), DataLogger.LogType.Network);
 
         var sendTime = Time.time;
-        await MonoSingleton<SocketManager>.instance.EmitAsyncWithAckNTimeout("cashoutBet",
+        await SocketManager.instance.EmitAsyncWithAckNTimeout("cashoutBet",
             (res) =>
             {
                 _networkStatus = PlayerNetworkStatus.Idle;
@@ -469,14 +469,14 @@ public class Player
                 if (res == null)
                 {
                     if (GameManager.DebugMode) PlayerUI.ShowWarningTemp(_checkConnectionError);
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("Cashout Timeout", "Server Timeout", DataLogger.LogType.Network);
+                    GameManager.instance.EventLogger.LogData("Cashout Timeout", "Server Timeout", DataLogger.LogType.Network);
                     return;
                 }
 
                 try
                 {
                     var x = res.GetValue<string>();
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("Cashout Response Received: "
+                    GameManager.instance.EventLogger.LogData("Cashout Response Received: "
                     , $"Response Time: {Time.time - sendTime}, Response: {x}"
                     , DataLogger.LogType.Network);
 
@@ -500,8 +500,8 @@ public class Player
                 }
                 catch (Exception e)
                 {
-                    MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("Cashout Failed", $"{e.Message}", DataLogger.LogType.Network);
+                    ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+                    GameManager.instance.EventLogger.LogData("Cashout Failed", $"{e.Message}", DataLogger.LogType.Network);
                 }
             }, GameManager.EmitTimeout, JsonUtility.ToJson(cashoutData));
     }
@@ -514,8 +514,8 @@ public class Player
         // Offsets are scaled from a 1920-wide reference layout so the start point follows the
         // actual screen width.
         startScreenPos.y -= PlayerUI.Rect.rect.height * HelperFunctions.ScreenWidthScale(1920f);
-        startScreenPos.x -= MonoSingleton<GameManager>.instance.PlayerManager._rectTransform.position.x -
-        HelperFunctions.ScreenWidthScale(1920f) * MonoSingleton<GameManager>.instance.PlayerManager._rectTransform.rect.width / 2;
+        startScreenPos.x -= GameManager.instance.PlayerManager._rectTransform.position.x -
+        HelperFunctions.ScreenWidthScale(1920f) * GameManager.instance.PlayerManager._rectTransform.rect.width / 2;
 
         var data = new RobotData
         (
@@ -556,7 +556,7 @@ public class Player
         // Funding is matched by player id, while jackpots below are matched by seat tag.
         if (fund.playerId != _playerID) return;
 
-        MonoSingleton<AudioManager>.instance.PlaySfx(SoundClips.Cash);
+        AudioManager.instance.PlaySfx(SoundClips.Cash);
         PlayerUI.CashIn(fund.amount);
         RefreshPlayerData();
     }

@@ -96,7 +96,7 @@ public class PlayerManager : MonoBehaviour
 
     private void RevalidateConnectedDevices()
     {
-        MonoSingleton<GameManager>.instance.EventLogger.LogData("Connected Devices Changed", "", DataLogger.LogType.General);
+        GameManager.instance.EventLogger.LogData("Connected Devices Changed", "", DataLogger.LogType.General);
         Rawinputdevicelist[] devices = RawInputHelperFunctions.GetListOfDevices();
 
         // Iterates backwards so RemoveAt does not skip the next player.
@@ -139,10 +139,10 @@ public class PlayerManager : MonoBehaviour
             switch(data.data.mouse.usButtonFlags)
             {
                 case ((ushort)RawInput_dll.MOUSE.MOUSE_LEFT_BUTTON_DOWN):
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("Left Click", data.header.hDevice.ToString(), DataLogger.LogType.General);
+                    GameManager.instance.EventLogger.LogData("Left Click", data.header.hDevice.ToString(), DataLogger.LogType.General);
                     break;
                 case ((ushort)RawInput_dll.MOUSE.MOUSE_RIGHT_BUTTON_DOWN):
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("Right Click", data.header.hDevice.ToString(), DataLogger.LogType.General);
+                    GameManager.instance.EventLogger.LogData("Right Click", data.header.hDevice.ToString(), DataLogger.LogType.General);
                     break;
             }
         }
@@ -239,22 +239,22 @@ public class PlayerManager : MonoBehaviour
 
         Debug.Log("createPlayerData sent: " + JsonUtility.ToJson(newPlayerData));
         float sendTime = Time.time;
-        await MonoSingleton<SocketManager>.instance.EmitAsyncWithAckNTimeout("createNewPlayer", (res) => 
+        await SocketManager.instance.EmitAsyncWithAckNTimeout("createNewPlayer", (res) => 
         {
             // The device is released from the waiting list whether the request succeeds or not, so
             // the same mouse can retry.
             _waitingList.Remove(data.header.hDevice);
             if(res == null) 
             {
-                MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-                MonoSingleton<GameManager>.instance.EventLogger.LogData("CreatePlayer Timeout", "Server Timeout", DataLogger.LogType.Network);
+                ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+                GameManager.instance.EventLogger.LogData("CreatePlayer Timeout", "Server Timeout", DataLogger.LogType.Network);
                 return;
             }
             try
             {
                 string result = res.GetValue<string>();
                 Debug.Log("createPlayerData result: " + result);
-                MonoSingleton<GameManager>.instance.EventLogger.LogData("CreatePlayer", $"Response Time: {Time.time - sendTime}, Response: {result}", DataLogger.LogType.Network);
+                GameManager.instance.EventLogger.LogData("CreatePlayer", $"Response Time: {Time.time - sendTime}, Response: {result}", DataLogger.LogType.Network);
                 CreateNewPlayerResponse newPlayerResponse = JsonUtility.FromJson<CreateNewPlayerResponse>(result);
                 if(newPlayerResponse.status.Equals("ok"))
                 {
@@ -262,15 +262,15 @@ public class PlayerManager : MonoBehaviour
                 }
                 else
                 {
-                    MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-                    MonoSingleton<GameManager>.instance.EventLogger.LogData("CreatePlayer Status Not OK", "response: " + result, DataLogger.LogType.Network);
+                    ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+                    GameManager.instance.EventLogger.LogData("CreatePlayer Status Not OK", "response: " + result, DataLogger.LogType.Network);
                 }
                 Debug.Log(result);
             }
             catch(Exception e)
             {
-                MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-                MonoSingleton<GameManager>.instance.EventLogger.LogData("PlaceBet Failed", e.Message, DataLogger.LogType.Network);
+                ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+                GameManager.instance.EventLogger.LogData("PlaceBet Failed", e.Message, DataLogger.LogType.Network);
             }
 
         }, GameManager.EmitTimeout, JsonUtility.ToJson(newPlayerData));
@@ -316,12 +316,12 @@ public class PlayerManager : MonoBehaviour
         };
 
         Debug.Log("lms emit: " + JsonUtility.ToJson(lms));
-        await MonoSingleton<SocketManager>.instance.EmitAsyncWithAckNTimeout("dropLastman", (response) => 
+        await SocketManager.instance.EmitAsyncWithAckNTimeout("dropLastman", (response) => 
         {
             if(response == null)
             {
-                MonoSingleton<ErrorManager>.instance.DisplayError(ErrorManager.CheckInternet);
-                MonoSingleton<GameManager>.instance.EventLogger.LogData("DropLastman Timeout", "Server Timeout", DataLogger.LogType.Network);
+                ErrorManager.instance.DisplayError(ErrorManager.CheckInternet);
+                GameManager.instance.EventLogger.LogData("DropLastman Timeout", "Server Timeout", DataLogger.LogType.Network);
                 return;
             }
             string result = response.GetValue<string>();

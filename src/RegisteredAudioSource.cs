@@ -19,7 +19,7 @@ public class RegisteredAudioSource
         {
             _vol = value;
             // Example: Volume 0.5, clip level 0.8 and global 1 give 0.4.
-            AudioSource.volume = _vol * MonoSingleton<AudioManager>.instance.GetClipVolume(_clip) * MonoSingleton<AudioManager>.instance.GlobalVolume;
+            AudioSource.volume = _vol * AudioManager.instance.GetClipVolume(_clip) * AudioManager.instance.GlobalVolume;
         }
     }
 
@@ -30,7 +30,7 @@ public class RegisteredAudioSource
         AudioSource = audioSource; 
         _clip = clip;
         // Needs the AudioManager instance and its library ready before construction.
-        AudioSource.clip = MonoSingleton<AudioManager>.instance.GetClip(_clip);
+        AudioSource.clip = AudioManager.instance.GetClip(_clip);
         AudioSource.loop = loop;
         Volume = 1.0f;
     }
@@ -42,12 +42,12 @@ public class RegisteredAudioSource
     public void SetClip(SoundClips clip, bool loop = false)
     {
         AudioSource.Stop();
-        AudioSource.clip = MonoSingleton<AudioManager>.instance.GetClip(clip);
+        AudioSource.clip = AudioManager.instance.GetClip(clip);
         AudioSource.loop = loop;
     }
 
     private void UpdateGlobalVolume(float globalVol)
     {
-        AudioSource.volume = _vol * MonoSingleton<AudioManager>.instance.GetClipVolume(_clip) * globalVol;
+        AudioSource.volume = _vol * AudioManager.instance.GetClipVolume(_clip) * globalVol;
     }
 }

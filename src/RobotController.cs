@@ -121,7 +121,7 @@ public class RobotController : MonoBehaviour
     //Makes the robot fly to the player
     public async Task FlyRobot(RobotData data, Player player)
     {
-        var regAudio = MonoSingleton<AudioManager>.instance.CreateRegisteredAudioSource(this.gameObject, SoundClips.Thrusters, true);
+        var regAudio = AudioManager.instance.CreateRegisteredAudioSource(this.gameObject, SoundClips.Thrusters, true);
         regAudio.AudioSource.Play();
 
         // The curve ends at the robot's centre, so the leg distance is added to make the feet land
@@ -182,7 +182,7 @@ public class RobotController : MonoBehaviour
 
     public async Task AnimateFundsTransfer(float amount)
     {
-        var regAudio = MonoSingleton<AudioManager>.instance.CreateRegisteredAudioSource(this.gameObject, SoundClips.MoneyCount, true);
+        var regAudio = AudioManager.instance.CreateRegisteredAudioSource(this.gameObject, SoundClips.MoneyCount, true);
         regAudio.AudioSource.Play();
         await HelperFunctions.Fade_(0f, 1f, _transferFundsToPlayerDur,
         new FadeTemplate((t) =>
