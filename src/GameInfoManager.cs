@@ -53,7 +53,7 @@ public class GameInfoManager : MonoBehaviour
         GameManager.OnStateChange += UpdateTextStatuses;
         GameManager.OnStateChange += OnGameStateChanged;
         GameManager.GainsUpdate += UpdateGains;
-        GameManager.CountDownUpdate += UpdateCountDownTimer;;
+        GameManager.CountDownUpdate += UpdateCountDownTimer;
     }
 
     void OnDisable()

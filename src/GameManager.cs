@@ -28,7 +28,7 @@ public class GameManager : MonoSingleton<GameManager>
     static string FirstSetup = "firstSetup";
     public static float EmitTimeout { get; private set; } = 3f;
 
-    [HeaderAttribute("Build Options")]
+    [Header("Build Options")]
     [SerializeField] bool _productionBuild = false;
     private float _maxGain = 0;
 

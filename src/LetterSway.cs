@@ -27,12 +27,12 @@ public class LetterSway : MonoBehaviour
             {
                 // Each letter samples the noise further back along the offset, so the wave travels
                 // from letter to letter.
-                float val = Mathf.PerlinNoise1D(((Vector2)_samplePos - (float)i * _offset).x);
+                float val = Mathf.PerlinNoise1D((_samplePos - i * _offset).x);
                 val -= 0.5f;
                 // The noise is centred on zero, and the sway amplitude grows linearly with the
                 // index. With 5 letters, the last letter swings the full _displacement and the
                 // first only a fifth of it.
-                _letters[i].SetY(val * _displacement * (((float)i + 1) / (float)_letters.Length));
+                _letters[i].SetY(val * _displacement * (((float)i + 1) / _letters.Length));
 
                 // Connector i joins letters i and i + 1, so the connectors array must be exactly
                 // one shorter than the letters array.

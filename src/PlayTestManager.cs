@@ -47,7 +47,7 @@ public class PlayTestManager : MonoBehaviour
         _playTesters = new List<PlayTester>();
         for (int i = 0; i < NoOfTesters; i++)
         {
-            _playTesters.Add(new PlayTester((IntPtr)(i + 1)));
+            _playTesters.Add(new PlayTester(i + 1));
         }
     }
 

@@ -11,22 +11,20 @@ public class PlayTester
     /// </summary>
     public PlayTester(IntPtr hID)
     {
-        Data = new RawInput_dll.InputData() { header = new RawInput_dll.Rawinputheader() { dwType = 0, hDevice = hID } };
+        Data = new RawInput_dll.InputData() { header = new RawInput_dll.Rawinputheader() { dwType = RawInput_dll.NativeConstants.RIM_TYPEMOUSE, hDevice = hID } };
     }
 
     public void LeftClick()
     {
         var clickdata = Data;
-        // The left-button-down flag of the raw mouse input.
-        clickdata.data.mouse.usButtonFlags = 1; // Mouse left unit press
+        clickdata.data.mouse.usButtonFlags = RawInput_dll.NativeConstants.RI_MOUSE_LEFT_BUTTON_DOWN; // Mouse left unit press
         Click?.Invoke(clickdata);
     }
 
     public void RightClick()
     {
         var clickdata = Data;
-        // The right-button-down flag, bit 2.
-        clickdata.data.mouse.usButtonFlags = 1 << 2; //Mouse right unit press
+        clickdata.data.mouse.usButtonFlags = RawInput_dll.NativeConstants.RI_MOUSE_RIGHT_BUTTON_DOWN; //Mouse right unit press
         Click?.Invoke(clickdata);
     }
 

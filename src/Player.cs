@@ -116,8 +116,7 @@ public class Player
 
     private void OnRawInput(nint lParam)
     {
-        var d = RawInputHelperFunctions.GetRawInputData(lParam);
-        ProcessOnRawInput(d);
+        ProcessOnRawInput(RawInputHelperFunctions.GetRawInputData(lParam));
     }
 
     private void ProcessOnRawInput(InputData data)

@@ -105,7 +105,7 @@ public class PlayerManager : MonoBehaviour
             bool found = false;
             for(int j = 0; j < devices.Length; j++)
             {
-                if((IntPtr)Players[i].HDevice == devices[j].hDevice)
+                if(Players[i].HDevice == devices[j].hDevice)
                 {
                     found = true;
                     break;
@@ -119,7 +119,7 @@ public class PlayerManager : MonoBehaviour
                 Players[i].PlayerUI.UpdateDisconnected(true);
                 // -1 never matches a real device, so clicks cannot find this player until its seat
                 // is reassigned.
-                Players[i].HDevice = (IntPtr)(-1);
+                Players[i].HDevice = -1;
                 _disconnectedPlayers.Add(Players[i]);
                 Players.RemoveAt(i);
             }
@@ -128,8 +128,7 @@ public class PlayerManager : MonoBehaviour
 
     private void CreateNewPlayer(nint lParam)
     {
-        InputData data = RawInputHelperFunctions.GetRawInputData(lParam);
-        ProcessCreateNewPlayer(data);
+        ProcessCreateNewPlayer(RawInputHelperFunctions.GetRawInputData(lParam));
     }
 
     private void ProcessCreateNewPlayer(InputData data)
