@@ -280,10 +280,10 @@ public class AuthManager : MonoBehaviour
             gameType = GameManager.GameType
         };
 
-        using var _client = CreateRequest(GameManager.instance.LastManStandingApi, JsonUtility.ToJson(request), "POST");
-        _client.SendWebRequest();
+        using var webRequest = CreateRequest(GameManager.instance.LastManStandingApi, JsonUtility.ToJson(request), "POST");
+        webRequest.SendWebRequest();
 
-        while (!_client.isDone)
+        while (!webRequest.isDone)
         {
             if(GameManager.OnQuitCancellationToken.IsCancellationRequested)
                 return;
@@ -291,20 +291,20 @@ public class AuthManager : MonoBehaviour
             await Task.Yield();
         }
 
-        Debug.Log("lastmanDetails: " + _client.downloadHandler.text);
+        Debug.Log("lastmanDetails: " + webRequest.downloadHandler.text);
 
         HttpResponse httpResponse = default;
         LastManCashierResponse lmData = default;
 
         try
         {
-            httpResponse = JsonUtility.FromJson<HttpResponse>(_client.downloadHandler.text);
+            httpResponse = JsonUtility.FromJson<HttpResponse>(webRequest.downloadHandler.text);
         }
         catch { }
 
         try
         {
-            lmData = JsonUtility.FromJson<LastManCashierResponse>(_client.downloadHandler.text);
+            lmData = JsonUtility.FromJson<LastManCashierResponse>(webRequest.downloadHandler.text);
         }
         catch (Exception ex)
         {
@@ -332,10 +332,10 @@ public class AuthManager : MonoBehaviour
             gameType = GameManager.GameType
         };
 
-        using var _client = CreateRequest(GameManager.instance.FreeBetApi, JsonUtility.ToJson(request), "POST");
-        _client.SendWebRequest();
+        using var webRequest = CreateRequest(GameManager.instance.FreeBetApi, JsonUtility.ToJson(request), "POST");
+        webRequest.SendWebRequest();
 
-        while (!_client.isDone)
+        while (!webRequest.isDone)
         {
             if(GameManager.OnQuitCancellationToken.IsCancellationRequested)
             {
@@ -346,20 +346,20 @@ public class AuthManager : MonoBehaviour
             await Task.Yield();
         }
 
-        Debug.Log("freebetDetails: " + _client.downloadHandler.text);
+        Debug.Log("freebetDetails: " + webRequest.downloadHandler.text);
 
         HttpResponse httpResponse = default;
         FreeBetCashierResponse fbData = default;
 
         try
         {
-            httpResponse = JsonUtility.FromJson<HttpResponse>(_client.downloadHandler.text);
+            httpResponse = JsonUtility.FromJson<HttpResponse>(webRequest.downloadHandler.text);
         }
         catch { }
 
         try
         {
-            fbData = JsonUtility.FromJson<FreeBetCashierResponse>(_client.downloadHandler.text);
+            fbData = JsonUtility.FromJson<FreeBetCashierResponse>(webRequest.downloadHandler.text);
         }
         catch (Exception ex)
         {

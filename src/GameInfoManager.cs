@@ -64,15 +64,15 @@ public class GameInfoManager : MonoBehaviour
         GameManager.CountDownUpdate -= UpdateCountDownTimer;
     }
 
-    void UpdateGains(float _gains)
+    void UpdateGains(float gains)
     {
         // Gains that arrive outside a running round are ignored, leaving the reset "1.00x" or the
         // final value on screen.
         if (GameManager.instance.State == GameState.RunningSession)
         {
-            _gainsText.text = _gains.RoundFloatToString(2) + "x";
-            ScaleGainsFont(_gains);
-            UpdateBackgroundHighlightColor(_gains);
+            _gainsText.text = gains.RoundFloatToString(2) + "x";
+            ScaleGainsFont(gains);
+            UpdateBackgroundHighlightColor(gains);
         }
     }
 
@@ -141,11 +141,11 @@ public class GameInfoManager : MonoBehaviour
                 break;
             case GameState.EndedSession:
                 // Captured once so the one-second fade-out keeps tinting with the final odds.
-                var worthyOdds = GameManager.instance.Crash.generatedOdds;
+                var finalOdds = GameManager.instance.Crash.generatedOdds;
                 HelperFunctions.Fade(0,1,1, new((t) =>
                 {
                     _workingBckHighlightAlpha = Mathf.Lerp(_backgroundHighlightAlpha, 0f, t);
-                    UpdateBackgroundHighlightColor(worthyOdds);
+                    UpdateBackgroundHighlightColor(finalOdds);
                 }));
                 
                 break;

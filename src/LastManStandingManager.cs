@@ -108,20 +108,19 @@ public class LastManStandingManager : MonoBehaviour
     private async void TransferWater()
     {
         _straw.gameObject.SetActive(true);
-        Vector3 ogPoint =  _currentPlayer.PlayerUI.Rect.position;
+        Vector3 playerPoint =  _currentPlayer.PlayerUI.Rect.position;
         // Aims the straw at the top edge of the player panel: half its height, scaled to the
         // screen, plus PlayerTopPos.
-        ogPoint.y += _currentPlayer.PlayerUI.PlayerTopPos + _currentPlayer.PlayerUI.Rect.rect.height * HelperFunctions.ScreenWidthScale() / 2f;
-        Vector3 newPoint = _rectTransform.position + new Vector3(0, _strawPosOffset * HelperFunctions.ScreenWidthScale(), 0);
-        Vector3 diff = ogPoint - newPoint;
-        // This is the midpoint between the two ends, not a direction. The straw is centred there
-        // and stretched to the full distance.
-        Vector3 directionVec = (newPoint + ogPoint) / 2f;
+        playerPoint.y += _currentPlayer.PlayerUI.PlayerTopPos + _currentPlayer.PlayerUI.Rect.rect.height * HelperFunctions.ScreenWidthScale() / 2f;
+        Vector3 strawPoint = _rectTransform.position + new Vector3(0, _strawPosOffset * HelperFunctions.ScreenWidthScale(), 0);
+        Vector3 diff = playerPoint - strawPoint;
+        // The straw is centred midway between the two ends and stretched to the full distance.
+        Vector3 midPoint = (strawPoint + playerPoint) / 2f;
         float magnitude = diff.magnitude;
         // sizeDelta is in canvas units, so the world-space distance is converted back with the
         // inverse scale.
         _straw.sizeDelta = new Vector2(magnitude * HelperFunctions.InvScreenWidthScale(), _straw.rect.height);
-        _straw.position = directionVec;
+        _straw.position = midPoint;
         float angle = Vector3.SignedAngle(Vector3.right, diff, Vector3.forward);
         _straw.eulerAngles = new Vector3(0, 0, angle);
         _strawBody.fillOrigin = 0;

@@ -125,10 +125,10 @@ public class Player
         // machine each drive their own seat.
         if (data.header.dwType == NativeConstants.RIM_TYPEMOUSE && data.header.hDevice == HDevice)
         {
-            ushort wheelInfo = data.data.mouse.usButtonFlags;
+            ushort buttonFlags = data.data.mouse.usButtonFlags;
             // The switch compares the whole flag word, so an event that carries two button flags
             // at once matches no case and is ignored.
-            switch (wheelInfo)
+            switch (buttonFlags)
             {
                 case NativeConstants.RI_MOUSE_LEFT_BUTTON_DOWN:
                     ProcessLeftClick();
@@ -408,13 +408,13 @@ public class Player
 
                 try
                 {
-                    var x = res.GetValue<string>();
-                    Debug.Log("place bet result: " + x);
+                    var result = res.GetValue<string>();
+                    Debug.Log("place bet result: " + result);
                     GameManager.instance.EventLogger.LogData("PlaceBet Response Received: "
-                    , $"Response Time: {Time.time - sendPlaceBetTime}, Response: {x}"
+                    , $"Response Time: {Time.time - sendPlaceBetTime}, Response: {result}"
                     , DataLogger.LogType.Network);
 
-                    var data = JsonUtility.FromJson<PlaceBetResponse>(x);
+                    var data = JsonUtility.FromJson<PlaceBetResponse>(result);
 
                     if (data.status.Equals("ok"))
                     {
@@ -474,12 +474,12 @@ public class Player
 
                 try
                 {
-                    var x = res.GetValue<string>();
+                    var result = res.GetValue<string>();
                     GameManager.instance.EventLogger.LogData("Cashout Response Received: "
-                    , $"Response Time: {Time.time - sendTime}, Response: {x}"
+                    , $"Response Time: {Time.time - sendTime}, Response: {result}"
                     , DataLogger.LogType.Network);
 
-                    var data = JsonUtility.FromJson<CashoutResponse>(x);
+                    var data = JsonUtility.FromJson<CashoutResponse>(result);
                     if (data.status.Equals("ok"))
                     {
                         ChangePlayerState(PlayerState.win);
@@ -513,19 +513,19 @@ public class Player
         // Offsets are scaled from a 1920-wide reference layout so the start point follows the
         // actual screen width.
         startScreenPos.y -= PlayerUI.Rect.rect.height * HelperFunctions.ScreenWidthScale(1920f);
-        startScreenPos.x -= GameManager.instance.PlayerManager._rectTransform.position.x -
-        HelperFunctions.ScreenWidthScale(1920f) * GameManager.instance.PlayerManager._rectTransform.rect.width / 2;
+        startScreenPos.x -= GameManager.instance.PlayerManager.Rect.position.x -
+        HelperFunctions.ScreenWidthScale(1920f) * GameManager.instance.PlayerManager.Rect.rect.width / 2;
 
         var data = new RobotData
         (
             Mathf.Min(startScreenPos.y, Screen.height),//Start Y
-            -500f,//End Y
-            PlayerUI.PlayerTopPos, //Start Orientatation
+            -500f,//Start Orientation
+            PlayerUI.PlayerTopPos, //End Y
             -400f,//End Orientatation
             Mathf.Min(startScreenPos.x, Screen.width),//Start X
             PlayerUI.Rect.anchoredPosition.x,// End X
             winnings,//Value
-            false //IsLuckySeven
+            false //Background
         );
 
         var robot = _chuteManager.CreateRobot();

@@ -25,7 +25,7 @@ public class PlayerManager : MonoBehaviour
     [SerializeField] private GameObject _playerUIPrefab;
     [SerializeField] private RobotManager _chuteManager;
 
-    public RectTransform _rectTransform { get; private set; }
+    public RectTransform Rect { get; private set; }
     public List<Player> Players { get; private set; } = new List<Player>();
     private List<Player> _disconnectedPlayers = new List<Player>();
     /// <summary>
@@ -69,7 +69,7 @@ public class PlayerManager : MonoBehaviour
 
     private void Start()
     {
-        _rectTransform = GetComponent<RectTransform>();
+        Rect = GetComponent<RectTransform>();
         _playerUISeedColor = new Vector3(UnityEngine.Random.Range(0f, 2000f), UnityEngine.Random.Range(0f, 2000f), UnityEngine.Random.Range(0f, 2000f));
     }
 
@@ -192,7 +192,7 @@ public class PlayerManager : MonoBehaviour
     private void CreatePlayerObject(InputData data, VirtualPlayer vplayer)
     {
         PlayerDetailsUI newPlayerUI = GameObject.Instantiate(_playerUIPrefab, transform).GetComponent<PlayerDetailsUI>();
-        newPlayerUI.ParentRect = _rectTransform;
+        newPlayerUI.ParentRect = Rect;
         Color scaleDownColor = HelperFunctions.ScaleColorDown(HelperFunctions.RandomColorGen(Players.Count, _playerUISeedColor));
         Players.Add(new Player(
             vplayer.playerId, 
@@ -325,22 +325,22 @@ public class PlayerManager : MonoBehaviour
             }
             string result = response.GetValue<string>();
             Debug.Log("lms result: " + result);
-            float winPercentage = 0;
+            float winAmount = 0;
             // Tiers are checked from highest to lowest. For example, with 6 players and winnings
             // of 100, the five-player percentage applies.
             if(playerCount >= 8)
             {
-                winPercentage = lmsCashierResponse.eightPlayersPercentage * winnings;
+                winAmount = lmsCashierResponse.eightPlayersPercentage * winnings;
             }
             else if(playerCount >= 5)
             {
-                winPercentage = lmsCashierResponse.fivePlayersPercentage * winnings;
+                winAmount = lmsCashierResponse.fivePlayersPercentage * winnings;
             }
             else if(playerCount >= 3)
             {
-                winPercentage = lmsCashierResponse.threePlayersPercentage * winnings;
+                winAmount = lmsCashierResponse.threePlayersPercentage * winnings;
             }
-            OnLastManStanding?.Invoke(player, winPercentage);
+            OnLastManStanding?.Invoke(player, winAmount);
         }, GameManager.EmitTimeout, JsonUtility.ToJson(lms));
     }
 

@@ -45,7 +45,7 @@ public class SocketManager : MonoSingleton<SocketManager>
         _countDisconnectedTime?.Invoke();
     }
 
-    private Crash crash1 = new Crash
+    private Crash _debugCrash = new Crash
     {
         timerCountdown = 0,
         roundWaitTime = 5,
@@ -59,8 +59,8 @@ public class SocketManager : MonoSingleton<SocketManager>
     /// </summary>
     private void DebugFlight()
     {
-        crash1.currentOdds += Time.deltaTime * 20;
-        GameManager.instance.CrashUpdate(crash1);
+        _debugCrash.currentOdds += Time.deltaTime * 20;
+        GameManager.instance.CrashUpdate(_debugCrash);
     }
 
     void StartSocket()
