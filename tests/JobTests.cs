@@ -307,8 +307,9 @@ public class JobTests
         Command($"mouse {mouse} right-up");
         Assert.Equal(1, player.PlayLevel);
 
-        // Past the highest cash-out target the auto player can draw (4000x).
-        NextRoundCrashesAt(5000, 3.6f);
+        // Well past the highest cash-out target the auto player can draw (4000x), so a cash-out
+        // at 4000x still reaches the server before the crash.
+        NextRoundCrashesAt(50000, 3.6f);
         float betAt = 0;
         Wait(() => { betAt = GameManager.instance.Crash.timerCountdown; return player.State == PlayerState.ready; }, 10, "the auto bet");
         Assert.InRange(betAt, 1.5f, 3.5f);
